@@ -1,0 +1,6 @@
+namespace WelnoNix.Core.Entities.Interfaces.Logger;
+
+public interface IApplicationStatusLogger
+{
+    void Log(string message);
+}

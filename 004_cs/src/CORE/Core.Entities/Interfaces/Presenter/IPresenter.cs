@@ -1,0 +1,6 @@
+namespace WelnoNix.Core.Entities.Interfaces.Presenter;
+
+public interface IPresenter<out FormatDataType>
+{
+    FormatDataType Content { get; }
+}

@@ -1,0 +1,6 @@
+namespace WelnoNix.Core.Entities.Interfaces.Repository;
+
+public interface IUnitOfWork
+{
+    ValueTask SaveChangesAsync();
+}
