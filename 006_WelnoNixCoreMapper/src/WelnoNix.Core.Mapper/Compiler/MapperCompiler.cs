@@ -23,6 +23,8 @@ public static class MapperCompiler
                 Expression.Property(Expression.Parameter(dstType, "d"), dstProp));
 
             var (converterLambda, converterDelegate) = service.TryGetScopedConverter(srcType, dstType, dstPath);
+            if (converterDelegate == null)
+                (converterLambda, converterDelegate) = service.TryGetScopedReverseConverter(srcType, dstType, dstPath);
 
             if (converterDelegate != null && converterLambda != null)
             {
@@ -62,7 +64,7 @@ public static class MapperCompiler
                     continue;
                 }
 
-                var convertedExpr = Expression.Invoke(Expression.Constant(converterDelegate), adjustedLambdaBody);
+                var convertedExpr = Expression.Invoke(Expression.Constant(converterDelegate), Expression.Convert(adjustedLambdaBody, converterLambda.ReturnType));
                 Expression invokeExpr = convertedExpr;
 
                 if (convertedExpr.Type != dstProp.PropertyType)

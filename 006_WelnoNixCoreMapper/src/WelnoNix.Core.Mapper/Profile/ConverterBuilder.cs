@@ -35,8 +35,8 @@ public class ConverterBuilder<TSource, TDestination>
     {
         Func<TSourceProp, TDestProp> converterWithFunc = (v) => (TDestProp)_converter(v!)!;
         _mapper.RegisterScopedConverter<TSource, TDestination, TSourceProp, TDestProp>
-            ((Expression<Func<TSource, TSourceProp>>)Expression.Lambda(_srcExpr.Body, _srcExpr.Parameters),
-             (Expression<Func<TDestination, TDestProp>>)Expression.Lambda(_dstExpr.Body, _dstExpr.Parameters),
+            (Expression.Lambda<Func<TSource, TSourceProp>>(_srcExpr.Body, _srcExpr.Parameters),
+             Expression.Lambda<Func<TDestination, TDestProp>>(_dstExpr.Body, _dstExpr.Parameters),
              converterWithFunc);
     }
     public ConverterBuilder<TSource, TDestination> ReverseMapper(Func<object, object> reverseConverter)
@@ -56,8 +56,8 @@ public class ConverterBuilder<TSource, TDestination>
         Func<TDestProp, TSourceProp> converterWithFunc = (v) => (TSourceProp)reverseConverter(v!)!;
 
         _mapper.RegisterScopedConverterReverse<TSource, TDestination, TSourceProp, TDestProp>
-            ((Expression<Func<TSource, TSourceProp>>)Expression.Lambda(_srcExpr.Body, _srcExpr.Parameters),
-             (Expression<Func<TDestination, TDestProp>>)Expression.Lambda(_dstExpr.Body, _dstExpr.Parameters),
+            (Expression.Lambda<Func<TSource, TSourceProp>>(_srcExpr.Body, _srcExpr.Parameters),
+             Expression.Lambda<Func<TDestination, TDestProp>>(_dstExpr.Body, _dstExpr.Parameters),
              converterWithFunc);    
     }
 }

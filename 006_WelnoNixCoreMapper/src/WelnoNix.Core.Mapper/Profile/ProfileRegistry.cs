@@ -27,8 +27,8 @@ public class ProfileRegistry(IMapperService mapper) : IProfileRegistry
                 .ReverseMapper(v => v);
     }
     public void AddMaps<TSource, TDestination>(
-    params (Expression<Func<TSource, object?>> src,
-            Expression<Func<TDestination, object?>> dst, Func<object?, object?> forwardConverter)[] maps)
+    params (Expression<Func<TSource, object?>> Source,
+            Expression<Func<TDestination, object?>> Destination, Func<object?, object?> Converter)[] maps)
     {
         foreach (var (src, dst, converter) in maps)
             new ConverterBuilder<TSource, TDestination>(_mapper, src, dst, v => v)

@@ -24,7 +24,7 @@ public class MapperService : IMapperService
     private readonly System.Collections.Concurrent.ConcurrentDictionary<(Type, Type, string), (LambdaExpression, Delegate)>
         _scopedReverseConverters = new();
 
-    public (LambdaExpression?SourceProp, Delegate converter) TryGetScopedConverter(Type srcType, Type dstType,
+    public (LambdaExpression? lambda, Delegate? del) TryGetScopedConverter(Type srcType, Type dstType,
         string destPropKey)
     {
         if (_scopedConverters.TryGetValue((srcType, dstType, destPropKey), out var converter))
@@ -34,7 +34,7 @@ public class MapperService : IMapperService
 
         return (null, null);
     }
-    public (LambdaExpression?SourceProp, Delegate converter) TryGetScopedReverseConverter(Type srcType, Type dstType,
+    public (LambdaExpression? lambda, Delegate? del) TryGetScopedReverseConverter(Type srcType, Type dstType,
         string srcPropKey)
     {
         if (_scopedReverseConverters.TryGetValue((srcType, dstType, srcPropKey), out var converter))

@@ -1,0 +1,5 @@
+namespace WelnoNix.Core.Entities.Interfaces.Events;
+
+public interface IDomainEvent
+{
+}
