@@ -1,0 +1,6 @@
+using WelnoNix.Core.Dispatcher.Interfaces.Requests;
+
+namespace WelnoNix.Core.Dispatcher.Interfaces.Commands;
+
+public interface ICommand<TResult> : IRequest<TResult> {
+}

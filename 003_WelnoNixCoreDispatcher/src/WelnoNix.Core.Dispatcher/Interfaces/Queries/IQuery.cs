@@ -1,0 +1,6 @@
+using WelnoNix.Core.Dispatcher.Interfaces.Requests;
+
+namespace WelnoNix.Core.Dispatcher.Interfaces.Queries;
+
+public interface IQuery<TResult> : IRequest<TResult> {
+}

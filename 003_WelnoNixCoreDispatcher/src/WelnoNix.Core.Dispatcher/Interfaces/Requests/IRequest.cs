@@ -1,0 +1,4 @@
+namespace WelnoNix.Core.Dispatcher.Interfaces.Requests;
+
+public interface IRequest<TResult> {
+}
