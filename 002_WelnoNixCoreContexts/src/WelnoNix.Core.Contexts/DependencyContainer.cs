@@ -84,6 +84,7 @@ namespace WelnoNix.Core.Contexts
                 services.AddSingleton(currentUserService);
             }
 
+            services.AddHttpContextAccessor();
             services.TryAddScoped<ICurrentUserService, CurrentUserService>();
 
             return services;

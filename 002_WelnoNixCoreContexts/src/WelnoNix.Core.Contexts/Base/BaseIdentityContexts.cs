@@ -1,4 +1,3 @@
-using WelnoNix.Core.Contexts.Helpers;
 using WelnoNix.Core.Entities.Interfaces.CurrentUser;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
@@ -9,6 +8,10 @@ namespace WelnoNix.Core.Contexts.Base;
 public class BaseIdentityContexts<TUser, TRole> : IdentityDbContext<TUser, TRole, string>
     where TUser : IdentityUser where TRole : IdentityRole
 {
+    public BaseIdentityContexts(DbContextOptions options, ICurrentUserService currentUserService) : base(options)
+    {
+        CurrentUserService = currentUserService;
+    }
 
     public ICurrentUserService CurrentUserService { get; set; }
 

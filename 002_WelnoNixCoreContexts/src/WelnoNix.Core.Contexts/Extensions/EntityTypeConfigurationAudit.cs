@@ -29,9 +29,9 @@ namespace WelnoNix.Core.Contexts.Extensions
             builder.Property(e => e.Created).HasColumnOrder(102).IsRequired();
             builder.Property(e => e.CreatedBy).HasColumnOrder(103).IsRequired();
             builder.Property(e => e.Modified).HasColumnOrder(104);
-            builder.Property(e => e.ModifiedBy).HasColumnOrder(105);
+            builder.Property(e => e.ModifiedBy).HasColumnOrder(105).IsRequired(false);
             builder.Property(e => e.Delete).HasColumnOrder(106);
-            builder.Property(e => e.DeleteBy).HasColumnOrder(107);
+            builder.Property(e => e.DeleteBy).HasColumnOrder(107).IsRequired(false);
             builder.Property(e => e.Deleted).HasDefaultValue(false).HasColumnOrder(108).IsRequired();
 
             builder.HasIndex(p => p.Deleted);
