@@ -42,6 +42,10 @@ public class ShopContext(DbContextOptions<ShopContext> options, ICurrentUserServ
 {
     public DbSet<Gadget> Gadgets => Set<Gadget>();
 
+    // The contexts stamp local times (DateTimeHelper), which PostgreSQL keeps without a time zone.
+    protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+        => configurationBuilder.Properties<DateTime>().HaveColumnType("timestamp without time zone");
+
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
         modelBuilder.ApplyConfiguration(new GadgetConfiguration());
@@ -59,6 +63,10 @@ public class ShopIdentityContext(DbContextOptions<ShopIdentityContext> options, 
     : BaseIdentityContexts<IdentityUser, IdentityRole>(options, currentUserService)
 {
     public DbSet<Gadget> Gadgets => Set<Gadget>();
+
+    // The contexts stamp local times (DateTimeHelper), which PostgreSQL keeps without a time zone.
+    protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+        => configurationBuilder.Properties<DateTime>().HaveColumnType("timestamp without time zone");
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
