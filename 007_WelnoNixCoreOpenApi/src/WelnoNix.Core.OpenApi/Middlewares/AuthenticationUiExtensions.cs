@@ -18,19 +18,17 @@ public static class AuthenticationUiExtensions
             var scheme = BuildSecurityScheme(schemeType);
             var schemeId = scheme.Scheme;
 
-            var requirement = new OpenApiSecurityRequirement
+            options.AddSecurityDefinition(schemeId, scheme);
+            options.AddSecurityRequirement(document => new OpenApiSecurityRequirement
             {
                 {
-                    new OpenApiSecuritySchemeReference(schemeId)
+                    new OpenApiSecuritySchemeReference(schemeId, document)
                     {
                         Description = scheme.Description
                     },
                     new List<string>()
                 }
-            };
-
-            options.AddSecurityDefinition(schemeId, scheme);
-            options.AddSecurityRequirement(_ => requirement);
+            });
         });
 
         // Configure OpenAPI
@@ -50,7 +48,7 @@ public static class AuthenticationUiExtensions
                 var requirement = new OpenApiSecurityRequirement
                 {
                     {
-                        new OpenApiSecuritySchemeReference(schemeId)
+                        new OpenApiSecuritySchemeReference(schemeId, document)
                         {
                             Description = scheme.Description
                         },
