@@ -1,0 +1,7 @@
+namespace WelnoNix.Core.BlazorComponents.Components.Button.Configurations.Enums;
+
+public enum ButtonType
+{
+    Submit,
+    Action
+}

@@ -1,0 +1,6 @@
+namespace WelnoNix.Core.BlazorComponents.Components.Grid.Configurations.Enums;
+
+public enum PaginationPosition
+{
+    Bottom
+}

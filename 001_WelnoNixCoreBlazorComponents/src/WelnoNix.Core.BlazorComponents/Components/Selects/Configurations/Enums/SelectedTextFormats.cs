@@ -1,0 +1,9 @@
+namespace WelnoNix.Core.BlazorComponents.Components.Selects.Configurations.Enums;
+
+public enum SelectedTextFormats
+{
+    Values,
+    Count,
+    CountGreaterThan,
+    Static
+}
