@@ -47,6 +47,10 @@ public class Column<TItem> : ComponentBase
 
     protected override void OnInitialized()
     {
+        if (!string.IsNullOrWhiteSpace(Name))
+        {
+            RegisterVisibleProperty?.Invoke(Name);
+        }
         if (!string.IsNullOrWhiteSpace(Name) && !string.IsNullOrWhiteSpace(Label))
         {
             RegisterColumnLabel?.Invoke(Name, Label);
