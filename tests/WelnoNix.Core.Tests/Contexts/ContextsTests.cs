@@ -4,6 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 using System.Security.Claims;
 using WelnoNix.Core.Contexts;
 using WelnoNix.Core.Entities.Exceptions;
+using WelnoNix.Core.Entities.Extensions;
 using WelnoNix.Core.Entities.Interfaces.CurrentUser;
 using WelnoNix.Core.Tests.Data;
 using Microsoft.AspNetCore.Identity;
@@ -13,6 +14,7 @@ namespace WelnoNix.Core.Tests.Contexts;
 public class ContextsTests(PostgresDatabase database) : IClassFixture<PostgresDatabase>
 {
     ServiceProvider Provider(TestUser user) => new ServiceCollection()
+        .AddCoreEntitiesServices()
         .AddDataContexts<ShopContext>(database.Use, user)
         .AddIdentityDataContexts<ShopIdentityContext, IdentityUser, IdentityRole>(database.Use, user)
         .BuildServiceProvider();
