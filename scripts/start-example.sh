@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/postgres.sh welnonix_example
-dotnet dev-certs https >/dev/null 2>&1 || dotnet dev-certs https --clean >/dev/null 2>&1 && dotnet dev-certs https >/dev/null
+dotnet dev-certs https >/dev/null
 dotnet build WelnoNix.Core.slnx -v q -nologo
 export ASPNETCORE_ENVIRONMENT="${ASPNETCORE_ENVIRONMENT:-Development}"
 
