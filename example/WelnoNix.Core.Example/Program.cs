@@ -43,7 +43,6 @@ builder.Services.AddCoreMapper(typeof(Program).Assembly);
 
 // Web: errors, documents, security
 builder.Services.AddGlobalExceptionHandler();
-SwaggerDocOptions documents = new();
 builder.AddOpenApiConfigurations(d =>
 {
     d.Title = "WelnoNix Example API";
@@ -51,7 +50,6 @@ builder.AddOpenApiConfigurations(d =>
     d.Description = "Productos de ejemplo sobre WelnoNix.Core";
     d.UseSwaggerUI = true;
     d.Configuration = new() { DocumentTitle = "Example", RoutePrefix = "swagger", VirtualPath = "", RelativePath = "" };
-    documents = d;
 }, v => { v.Version = "1.0.0"; v.Service = "welnonix-example"; v.Commit = "a1b2c3d4e5"; v.Timestamp = DateTime.UtcNow; }, _ => { });
 builder.Services.AddAuthenticationUi(AuthenticationSchemeType.Bearer);
 builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer(o =>
@@ -85,7 +83,7 @@ app.UseAuthentication();
 app.UseAuthorization();
 app.UseMiddleware<AccessMiddleware>(app);
 app.UseAntiforgery();
-app.UseScalarConfiguration(documents);
+app.UseScalarConfiguration(app.Services.GetRequiredService<SwaggerDocOptions>());
 app.UseRegisterEndpoints(setting, [typeof(Program).Assembly]);
 app.MapStaticAssets();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();

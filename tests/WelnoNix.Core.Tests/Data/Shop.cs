@@ -94,10 +94,13 @@ public class TestUser(string userId, string tenantId) : ICurrentUserService
 /// <summary>A database of its own for each test class on the PostgreSQL server that scripts/test.sh starts.</summary>
 public sealed class PostgresDatabase : IAsyncLifetime
 {
-    public string ConnectionString { get; } = new NpgsqlConnectionStringBuilder(
+    /// <summary>The connection string that scripts/test.sh hands on, pointed at another database.</summary>
+    public static string ConnectionStringFor(string database) => new NpgsqlConnectionStringBuilder(
         Environment.GetEnvironmentVariable("WELNONIX_TEST_DB")
         ?? "Host=127.0.0.1;Port=5432;Database=welnonix_tests;Username=welnonix;Password=welnonix")
-    { Database = "welnonix_" + Guid.NewGuid().ToString("N")[..12] }.ConnectionString;
+    { Database = database }.ConnectionString;
+
+    public string ConnectionString { get; } = ConnectionStringFor("welnonix_" + Guid.NewGuid().ToString("N")[..12]);
 
     public void Use(DbContextOptionsBuilder options) => options.UseNpgsql(ConnectionString);
 

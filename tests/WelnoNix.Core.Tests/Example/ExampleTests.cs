@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
+using WelnoNix.Core.Tests.Data;
 using WelnoNix.Core.Tests.Security;
 
 namespace WelnoNix.Core.Tests.Example;
@@ -17,19 +18,15 @@ public sealed class ExampleHost : IAsyncLifetime
     string securityApiUrl = "";
     public WebApplicationFactory<Program> Factory { get; private set; } = null!;
 
-    string ConnectionString(string name) => new NpgsqlConnectionStringBuilder(
-        Environment.GetEnvironmentVariable("WELNONIX_TEST_DB") ?? "Host=127.0.0.1;Port=5432;Database=welnonix_tests;Username=welnonix;Password=welnonix")
-    { Database = name }.ConnectionString;
-
     public async Task InitializeAsync()
     {
         (securityApi, securityApiUrl) = await SecurityHost.StartSecurityApi();
-        await using (var admin = new NpgsqlConnection(ConnectionString("welnonix_tests")))
+        await using (var admin = new NpgsqlConnection(PostgresDatabase.ConnectionStringFor("welnonix_tests")))
         {
             await admin.OpenAsync();
             await new NpgsqlCommand($"CREATE DATABASE {database}", admin).ExecuteNonQueryAsync();
         }
-        Environment.SetEnvironmentVariable("ConnectionStrings__Shop", ConnectionString(database));
+        Environment.SetEnvironmentVariable("ConnectionStrings__Shop", PostgresDatabase.ConnectionStringFor(database));
         Environment.SetEnvironmentVariable("ApiSubscription__UrlApiSecurity", securityApiUrl);
         Factory = new WebApplicationFactory<Program>();
     }
@@ -50,7 +47,7 @@ public sealed class ExampleHost : IAsyncLifetime
         Environment.SetEnvironmentVariable("ConnectionStrings__Shop", null);
         Environment.SetEnvironmentVariable("ApiSubscription__UrlApiSecurity", null);
         NpgsqlConnection.ClearAllPools();
-        await using var admin = new NpgsqlConnection(ConnectionString("welnonix_tests"));
+        await using var admin = new NpgsqlConnection(PostgresDatabase.ConnectionStringFor("welnonix_tests"));
         await admin.OpenAsync();
         await new NpgsqlCommand($"DROP DATABASE IF EXISTS {database} WITH (FORCE)", admin).ExecuteNonQueryAsync();
     }
