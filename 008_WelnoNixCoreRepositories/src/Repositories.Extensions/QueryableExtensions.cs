@@ -108,7 +108,7 @@ public static class QueryableExtensions
         }
         else
         {
-            if (queryable is IOrderedQueryable<T> existingOrdered)
+            if (queryable is IOrderedQueryable<T> existingOrdered && HasOrdering(queryable.Expression))
             {
                 ordered = existingOrdered;
             }
@@ -134,17 +134,28 @@ public static class QueryableExtensions
         if (string.IsNullOrWhiteSpace(property))
             return null;
 
-        var propInfo = typeof(T).GetProperty(property, System.Reflection.BindingFlags.IgnoreCase |
-                                                       System.Reflection.BindingFlags.Public |
-                                                       System.Reflection.BindingFlags.Instance);
-
-        if (propInfo == null)
-            return null;
-
         var parameter = Expression.Parameter(typeof(T), "x");
-        var propertyAccess = Expression.Property(parameter, propInfo);
+        Expression propertyAccess = parameter;
+
+        foreach (var name in property.Split('.'))
+        {
+            var propInfo = propertyAccess.Type.GetProperty(name, System.Reflection.BindingFlags.IgnoreCase |
+                                                                 System.Reflection.BindingFlags.Public |
+                                                                 System.Reflection.BindingFlags.Instance);
+
+            if (propInfo == null)
+                return null;
+
+            propertyAccess = Expression.Property(propertyAccess, propInfo);
+        }
+
         var convert = Expression.Convert(propertyAccess, typeof(object));
 
         return Expression.Lambda<Func<T, object>>(convert, parameter);
     }
+
+    private static bool HasOrdering(Expression expression)
+        => expression is MethodCallExpression call
+           && (call.Method.Name is "OrderBy" or "OrderByDescending" or "ThenBy" or "ThenByDescending"
+               || call.Arguments.Count > 0 && HasOrdering(call.Arguments[0]));
 }

@@ -21,6 +21,7 @@ public class Item
     public string Name { get; set; } = "";
     public string? Code { get; set; }
     public int Stock { get; set; }
+    public int? Shelf { get; set; }
     public Item? Parent { get; set; }
     public List<Tag> Tags { get; set; } = [];
 }
@@ -51,9 +52,9 @@ public class EntitiesTests
 {
     static IQueryable<Item> Items() => new List<Item>
     {
-        new() { Id = "1", Name = "Apple", Code = "A1", Stock = 3, Tags = [new() { Name = "fruit" }] },
+        new() { Id = "1", Name = "Apple", Code = "A1", Stock = 3, Shelf = 1, Tags = [new() { Name = "fruit" }] },
         new() { Id = "2", Name = "Banana", Code = "B2", Stock = 0, Tags = [new() { Name = "fruit" }, new() { Name = "yellow" }] },
-        new() { Id = "3", Name = "Carrot", Code = "C3", Stock = 7, Parent = new() { Name = "Veg" } },
+        new() { Id = "3", Name = "Carrot", Code = "C3", Stock = 7, Shelf = 4, Parent = new() { Name = "Veg" } },
     }.AsQueryable();
 
     [Fact]
@@ -111,6 +112,26 @@ public class EntitiesTests
             new FilterFromQuery { Property = "Tags.Name", Operator = "contains", Value = "FRUIT" },
             new FilterFromQuery { Property = "Name", Operator = "!=", Value = "Apple" }]);
         Assert.Equal(["Banana"], both.Select(i => i.Name));
+    }
+
+    [Fact]
+    public void Filter_values_take_the_type_of_nullable_and_non_string_properties()
+    {
+        var nullable = new PaginationFromQuery { Filter = "[{\"Property\":\"Shelf\",\"Operator\":\">\",\"Value\":\"2\"}]" };
+        Assert.Equal(["Carrot"], Items().ApplyFilterIfIsNotNull(nullable).Select(i => i.Name));
+
+        Assert.Equal(["Carrot"], Items().ApplyFilters([new FilterFromQuery { Property = "Stock", Operator = ">", Value = "4" }]).Select(i => i.Name));
+        Assert.Equal(["Apple"], Items().ApplyFilters([new FilterFromQuery { Property = "Shelf", Operator = "=", Value = "1" }]).Select(i => i.Name));
+    }
+
+    [Fact]
+    public void Sort_keys_that_name_no_property_are_skipped()
+    {
+        var unknown = new PaginationFromQuery { Sort = "[{\"Property\":\"Nmae\",\"Descending\":false}]" };
+        Assert.Equal(["Apple", "Banana", "Carrot"], Items().ApplyOrderIfIsNotNull(unknown).Select(i => i.Name));
+
+        var then = new PaginationFromQuery { Sort = "[{\"Property\":\"Nmae\",\"Descending\":false},{\"Property\":\"Stock\",\"Descending\":true}]" };
+        Assert.Equal(["Carrot", "Apple", "Banana"], Items().ApplyOrderIfIsNotNull(then).Select(i => i.Name));
     }
 
     [Fact]

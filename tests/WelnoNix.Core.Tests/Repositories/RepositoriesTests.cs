@@ -90,6 +90,42 @@ public class RepositoriesTests(PostgresDatabase database) : IClassFixture<Postgr
     }
 
     [Fact]
+    public async Task Pages_without_a_sort_keep_the_configured_order_or_follow_creation()
+    {
+        using var provider = Provider("t-order");
+        using var scope = provider.CreateScope();
+        var gadgets = scope.ServiceProvider.GetRequiredService<IGadgetRepository>();
+        await Seed(gadgets, 4, "order");
+        await scope.ServiceProvider.GetRequiredService<ShopContext>().Gadgets
+            .ExecuteUpdateAsync(s => s.SetProperty(g => g.Created, g => g.Created.AddMinutes(-g.Stock)));
+
+        var created = await gadgets.GetAsync(new PaginationFromQuery { RecordsPerPage = 4 }, null, c => c.EnableTracking(false));
+        Assert.Equal(["order04", "order03", "order02", "order01"], created.Records.Select(g => g.Name));
+
+        var configured = await gadgets.GetAsync(new PaginationFromQuery { RecordsPerPage = 4 }, null, c => c.OrderBy(g => g.Name));
+        Assert.Equal(["order01", "order02", "order03", "order04"], configured.Records.Select(g => g.Name));
+    }
+
+    [Fact]
+    public async Task Pages_sort_by_dotted_paths_then_by_the_next_key()
+    {
+        using var provider = Provider("t-dotted");
+        using var scope = provider.CreateScope();
+        var gadgets = scope.ServiceProvider.GetRequiredService<IGadgetRepository>();
+        Maker[] makers = [new() { Name = "Zeta" }, new() { Name = "Alfa" }];
+        await gadgets.AddRangeAsync(Enumerable.Range(1, 6).Select(i => new Gadget { Name = $"dot{i}", Maker = makers[i % 2] }).ToList());
+        await gadgets.SaveChangesAsync();
+
+        var page = await gadgets.GetAsync(new PaginationFromQuery
+        {
+            RecordsPerPage = 6,
+            Sort = "[{\"Property\":\"Maker.Name\",\"Descending\":false},{\"Property\":\"Name\",\"Descending\":true}]",
+        });
+
+        Assert.Equal(["dot5", "dot3", "dot1", "dot6", "dot4", "dot2"], page.Records.Select(g => g.Name));
+    }
+
+    [Fact]
     public async Task Read_only_and_writable_repositories_are_registered_by_their_interfaces()
     {
         using var provider = Provider("t-split");

@@ -24,7 +24,7 @@ public static class PaginationQueryExtensions
 
             try
             {
-                var constant = Expression.Constant(Convert.ChangeType(filter.Value, propertyType));
+                var constant = TypedConstant(filter.Value, propertyType);
                 Expression? filterExpression = filter.Operator switch
                 {
                     "==" or "=" => Expression.Equal(memberExpression, constant),
@@ -110,7 +110,7 @@ public static class PaginationQueryExtensions
                 isFirst = false;
             }
 
-            return orderedQuery!;
+            return orderedQuery ?? (IOrderedQueryable<TEntity>)queryable;
         };
     }
 
@@ -401,6 +401,9 @@ public static class PaginationQueryExtensions
 
         return current;
     }
+    static ConstantExpression TypedConstant(object? value, Type propertyType)
+        => Expression.Constant(Convert.ChangeType(value, Nullable.GetUnderlyingType(propertyType) ?? propertyType), propertyType);
+
     static Expression BuildComparison(
         Expression left,
         Expression right,
@@ -413,27 +416,29 @@ public static class PaginationQueryExtensions
         var containsMethod = typeof(string)
             .GetMethod("Contains", new[] { typeof(string) })!;
 
+        Expression Typed() => TypedConstant(((ConstantExpression)right).Value, propertyType);
+
         return op switch
         {
             "=" =>
                 Expression.Equal(
                     left,
-                    Expression.Convert(right, propertyType)),
+                    Typed()),
 
             "!=" =>
                 Expression.NotEqual(
                     left,
-                    Expression.Convert(right, propertyType)),
+                    Typed()),
 
             ">" =>
                 Expression.GreaterThan(
                     left,
-                    Expression.Convert(right, propertyType)),
+                    Typed()),
 
             "<" =>
                 Expression.LessThan(
                     left,
-                    Expression.Convert(right, propertyType)),
+                    Typed()),
 
             "LIKE" when propertyType == typeof(string) =>
                 Expression.Call(left, containsMethod, right),
