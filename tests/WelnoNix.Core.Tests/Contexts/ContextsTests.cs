@@ -16,7 +16,7 @@ public class ContextsTests(PostgresDatabase database) : IClassFixture<PostgresDa
     ServiceProvider Provider(TestUser user) => new ServiceCollection()
         .AddCoreEntitiesServices()
         .AddDataContexts<ShopContext>(database.Use, user)
-        .AddIdentityDataContexts<ShopIdentityContext, IdentityUser, IdentityRole>(database.Use, user)
+        .AddIdentityDataContexts<ShopIdentityContext, AppUser, IdentityRole>(database.Use, user)
         .BuildServiceProvider();
 
     [Fact]
@@ -95,6 +95,42 @@ public class ContextsTests(PostgresDatabase database) : IClassFixture<PostgresDa
 
         Assert.Equal(("ida", "tenant-i", true), (gadget.CreatedBy, gadget.TenantId, gadget.Deleted));
         Assert.Empty(await context.Gadgets.Where(g => g.Id == gadget.Id).ToListAsync());
+    }
+
+    [Fact]
+    public async Task Tenant_and_soft_delete_filters_hold_whichever_is_set_first()
+    {
+        var user = new TestUser("ana", "order-a");
+        using var provider = Provider(user);
+        foreach (var tenant in new[] { "order-a", "order-b" })
+        {
+            user.TenantId = tenant;
+            using var scope = provider.CreateScope();
+            var context = scope.ServiceProvider.GetRequiredService<ShopContext>();
+            context.AddRange(new Gadget { Name = tenant + "-kept" }, new Gadget { Name = tenant + "-gone" });
+            await context.SaveChangesAsync();
+            context.Remove(await context.Gadgets.SingleAsync(g => g.Name == tenant + "-gone"));
+            await context.SaveChangesAsync();
+        }
+
+        using var read = provider.CreateScope();
+        var configurationsFirst = read.ServiceProvider.GetRequiredService<ShopContext>();
+        var baseFirst = read.ServiceProvider.GetRequiredService<ShopIdentityContext>();
+        Assert.Equal(["order-b-kept"], await configurationsFirst.Gadgets.Where(g => g.Name.StartsWith("order")).Select(g => g.Name).ToListAsync());
+        Assert.Equal(["order-b-kept"], await baseFirst.Gadgets.Where(g => g.Name.StartsWith("order")).Select(g => g.Name).ToListAsync());
+    }
+
+    [Fact]
+    public async Task An_excluded_identity_type_also_excludes_its_subclasses()
+    {
+        using var provider = Provider(new TestUser("ida", "tenant-i"));
+        using var scope = provider.CreateScope();
+        var context = scope.ServiceProvider.GetRequiredService<ShopIdentityContext>();
+
+        context.Users.Add(new AppUser { UserName = "derived" });
+        await context.SaveChangesAsync();
+
+        Assert.Equal(["derived"], await context.Users.Select(u => u.UserName).ToListAsync());
     }
 
     [Fact]

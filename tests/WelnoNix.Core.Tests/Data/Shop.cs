@@ -59,8 +59,11 @@ public class LooseContext(DbContextOptions<LooseContext> options) : BaseContexts
     public DbSet<Loose> Loose => Set<Loose>();
 }
 
+public class AppUser : IdentityUser { }
+
+/// <summary>Calls the base first, then applies its configurations; <see cref="ShopContext"/> does the other order.</summary>
 public class ShopIdentityContext(DbContextOptions<ShopIdentityContext> options, ICurrentUserService currentUserService)
-    : BaseIdentityContexts<IdentityUser, IdentityRole>(options, currentUserService)
+    : BaseIdentityContexts<AppUser, IdentityRole>(options, currentUserService)
 {
     public DbSet<Gadget> Gadgets => Set<Gadget>();
 
@@ -70,8 +73,8 @@ public class ShopIdentityContext(DbContextOptions<ShopIdentityContext> options, 
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
-        modelBuilder.ApplyConfiguration(new GadgetConfiguration());
         base.OnModelCreating(modelBuilder);
+        modelBuilder.ApplyConfiguration(new GadgetConfiguration());
     }
 
     protected override void EntityTypeValidation(ModelBuilder modelBuilder, List<Type>? TypesExclude = null)

@@ -35,7 +35,7 @@ namespace WelnoNix.Core.Contexts.Extensions
             builder.Property(e => e.Deleted).HasDefaultValue(false).HasColumnOrder(108).IsRequired();
 
             builder.HasIndex(p => p.Deleted);
-            builder.HasQueryFilter(p => !p.Deleted);
+            builder.HasQueryFilter("SoftDelete", p => !p.Deleted);
         }
     }
 }

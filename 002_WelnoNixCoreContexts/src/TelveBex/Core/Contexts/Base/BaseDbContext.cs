@@ -9,7 +9,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Design;
 using Microsoft.EntityFrameworkCore.Metadata;
-using Microsoft.EntityFrameworkCore.Query;
 using Microsoft.EntityFrameworkCore.SqlServer.Infrastructure.Internal;
 using Action = System.Action;
 
@@ -155,12 +154,7 @@ internal static class BaseDbContextHelper
         if (tenantProperty != null)
         {
             var filter = CreateTenantFilter(clrType, context);
-            // El filtro de inquilino se suma al que ya tenga la entidad (p. ej. !Deleted), no lo reemplaza.
-            var existing = entityType.GetDeclaredQueryFilters().FirstOrDefault(f => f.IsAnonymous)?.Expression;
-            if (existing != null)
-                filter = Expression.Lambda(Expression.AndAlso(existing.Body,
-                    ReplacingExpressionVisitor.Replace(filter.Parameters[0], existing.Parameters[0], filter.Body)), existing.Parameters);
-            entityType.SetQueryFilter(filter);
+            entityType.SetQueryFilter("Tenant", filter);
         }
 
         // Índice en TenantId

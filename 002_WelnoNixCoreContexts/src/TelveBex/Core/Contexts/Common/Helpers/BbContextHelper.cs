@@ -185,7 +185,7 @@ public static class BbContextHelper
     public static bool MustSkipTenantValidation(this Type Type, List<Type>? TypesExclude = null)
     {
         var Exclude = new List<bool>();
-        TypesExclude?.ForEach(t => Exclude.Add(Type.IsAssignableFrom(t)));
+        TypesExclude?.ForEach(t => Exclude.Add(t.IsAssignableFrom(Type)));
         Exclude.Add(typeof(AuditableEntity).IsAssignableFrom(Type));
         Exclude.Add(typeof(CommonEntity).IsAssignableFrom(Type));
         return Exclude.Aggregate((b1, b2) => b1 || b2);
