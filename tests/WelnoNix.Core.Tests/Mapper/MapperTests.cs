@@ -42,6 +42,17 @@ public class ProductProfile : MappingProfile
     }
 }
 
+public class Invoice { public string Code { get; set; } = ""; public decimal Total { get; set; } }
+public class InvoiceDto { public string Code { get; set; } = ""; public string TotalText { get; set; } = ""; }
+
+public class InvoiceProfile : MappingProfile
+{
+    public override void Configure(IProfileRegistry registry)
+        => registry.AddMaps<Invoice, InvoiceDto>(
+            (i => i.Code, d => d.Code, v => ((string)v!).ToUpper()),
+            (i => i.Total, d => d.TotalText, v => ((decimal)v!).ToString("0.00", CultureInfo.InvariantCulture)));
+}
+
 public class MapperTests
 {
     static IMapperService Mapper()
@@ -85,6 +96,15 @@ public class MapperTests
         Assert.Equal("Table", product.Name);
         Assert.Equal(7, product.Id);
         Assert.Equal([2, 3], product.Parts.Select(p => p.Units));
+    }
+
+    [Fact]
+    public void AddMaps_converters_apply_from_source_to_destination()
+    {
+        var mapper = Mapper();
+        var dto = mapper.Map<Invoice, InvoiceDto>(new Invoice { Code = "ab-1", Total = 4.5m })!;
+        Assert.Equal(("AB-1", "4.50"), (dto.Code, dto.TotalText));
+        Assert.Equal("ab-1", mapper.Map<InvoiceDto, Invoice>(new InvoiceDto { Code = "ab-1", TotalText = "4.50" })!.Code);
     }
 
     [Fact]

@@ -49,12 +49,27 @@ public class OrderValidator : ValidatorFor<Order>
     }
 }
 
+public class Voucher
+{
+    public string Code { get; set; } = "";
+    public decimal Amount { get; set; }
+}
+
+public class VoucherValidator : ValidatorFor<Voucher>
+{
+    public VoucherValidator(IValidationService<Voucher> service) : base(service)
+    {
+        AddRuleFor(v => v.Code).WithLength(4);
+        AddRuleFor(v => v.Amount).GreaterThan(0m);
+    }
+}
+
 public class ValidatorsTests
 {
-    static IValidator<Order> Resolve()
+    static IValidator<T> Resolve<T>()
     {
         var provider = new ServiceCollection().AddValidators(typeof(ValidatorsTests).Assembly).BuildServiceProvider();
-        return provider.CreateScope().ServiceProvider.GetRequiredService<IValidator<Order>>();
+        return provider.CreateScope().ServiceProvider.GetRequiredService<IValidator<T>>();
     }
 
     static Order Valid() => new()
@@ -66,7 +81,7 @@ public class ValidatorsTests
     [Fact]
     public void A_valid_model_has_no_failures()
     {
-        var validator = Resolve();
+        var validator = Resolve<Order>();
         Assert.IsType<OrderValidator>(validator);
         Assert.True(validator.Validate(Valid()));
         Assert.Empty(validator.Failures);
@@ -75,7 +90,7 @@ public class ValidatorsTests
     [Fact]
     public void Each_rule_kind_reports_property_display_name_and_message()
     {
-        var validator = Resolve();
+        var validator = Resolve<Order>();
         var order = new Order
         {
             Code = "ABC", Customer = "Alejandra", Email = "nope", Zip = "12a45",
@@ -103,7 +118,7 @@ public class ValidatorsTests
     [Fact]
     public void A_rule_stops_at_its_first_failure_when_asked_to()
     {
-        var validator = Resolve();
+        var validator = Resolve<Order>();
         var order = Valid();
         order.Code = "";
         order.Lines = [];
@@ -113,5 +128,16 @@ public class ValidatorsTests
         Assert.Single(validator.Failures, f => f.PropertyName == "Code");
         Assert.Equal("Código is required.", validator.Failures.Single(f => f.PropertyName == "Code").ErrorMessage);
         Assert.Equal(["Líneas must contain at least one item."], validator.Failures.Where(f => f.PropertyName == "Lines").Select(f => f.ErrorMessage));
+    }
+
+    [Fact]
+    public void Messages_without_a_display_name_name_the_property()
+    {
+        var validator = Resolve<Voucher>();
+
+        Assert.False(validator.Validate(new Voucher { Code = "AB1" }));
+
+        Assert.Equal(["Code|Code must be 4 characters long.", "Amount|Amount must be greater than 0."],
+            validator.Failures.Select(f => $"{f.DisplayName}|{f.ErrorMessage}"));
     }
 }

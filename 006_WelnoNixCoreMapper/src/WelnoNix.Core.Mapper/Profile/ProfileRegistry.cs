@@ -31,8 +31,7 @@ public class ProfileRegistry(IMapperService mapper) : IProfileRegistry
             Expression<Func<TDestination, object?>> Destination, Func<object?, object?> Converter)[] maps)
     {
         foreach (var (src, dst, converter) in maps)
-            new ConverterBuilder<TSource, TDestination>(_mapper, src, dst, v => v)
-                .Commit()
-                .ReverseMapper(converter!);
+            new ConverterBuilder<TSource, TDestination>(_mapper, src, dst, converter!)
+                .Commit();
     }
 }

@@ -215,6 +215,11 @@ namespace WelnoNix.Core.Validators.Rules
         }
 
         /// <summary>
+        /// Gets the name used in the default messages: the display name or, as in the failures, the property name.
+        /// </summary>
+        private string MessageName => displayName ?? RulePropertyName;
+
+        /// <summary>
         /// Applies a validation rule based on the property type of the associated lambda expression:
         /// - For strings: validates that the string is neither null nor whitespace.
         /// - For lists or arrays: ensures the enumeration contains at least one item.
@@ -241,7 +246,7 @@ namespace WelnoNix.Core.Validators.Rules
                         Parameter
                     );
 
-                    var Message = errorMessage ?? $"{displayName} is required.";
+                    var Message = errorMessage ?? $"{MessageName} is required.";
 
                     ValidationExpressions.Add(new(Validator, Message));
                     return this;
@@ -253,7 +258,7 @@ namespace WelnoNix.Core.Validators.Rules
 
                     var NotNullValidator = Expression.Lambda<Func<T, bool>>(NotNull, Parameter);
 
-                    var NotNullMessage = errorMessage ?? $"{displayName} is required.";
+                    var NotNullMessage = errorMessage ?? $"{MessageName} is required.";
 
                     ValidationExpressions.Add(new(NotNullValidator, NotNullMessage));
 
@@ -264,7 +269,7 @@ namespace WelnoNix.Core.Validators.Rules
                     var ValidCondition = Expression.AndAlso(NotNull, AnyCall);
 
                     var Validator = Expression.Lambda<Func<T, bool>>(ValidCondition, Parameter);
-                    var Message = errorMessage ?? $"{displayName} must contain at least one item.";
+                    var Message = errorMessage ?? $"{MessageName} must contain at least one item.";
 
                     ValidationExpressions.Add(new(Validator, Message));
                     return this;
@@ -281,14 +286,14 @@ namespace WelnoNix.Core.Validators.Rules
                     var Default = Expression.Default(UnderlyingType!);
 
                     var NotNullValidator = Expression.Lambda<Func<T, bool>>(HasValue, Parameter);
-                    var NotNullMessage = errorMessage ?? $"{displayName} is required.";
+                    var NotNullMessage = errorMessage ?? $"{MessageName} is required.";
                     ValidationExpressions.Add(new(NotNullValidator, NotNullMessage));
 
                     var ValueEqualsDefault = Expression.NotEqual(ValueProp, Default);
 
                     var NonDefaultCondition = Expression.AndAlso(HasValue, ValueEqualsDefault);
                     var NonDefaultValidator = Expression.Lambda<Func<T, bool>>(NonDefaultCondition, Parameter);
-                    var NonDefaultMessage = errorMessage ?? $"{displayName} cannot be the default value.";
+                    var NonDefaultMessage = errorMessage ?? $"{MessageName} cannot be the default value.";
                     ValidationExpressions.Add(new (NonDefaultValidator, NonDefaultMessage));
 
                     return this;
@@ -300,7 +305,7 @@ namespace WelnoNix.Core.Validators.Rules
                     var NotDefault = Expression.NotEqual(PropertyExpression, Default);
 
                     var Validator = Expression.Lambda<Func<T, bool>>(NotDefault, Parameter);
-                    var Message = errorMessage ?? $"{displayName} is required.";
+                    var Message = errorMessage ?? $"{MessageName} is required.";
                     ValidationExpressions.Add(new (Validator, Message));
                     return this;
                 }
@@ -311,7 +316,7 @@ namespace WelnoNix.Core.Validators.Rules
 
                     var Validator = Expression.Lambda<Func<T, bool>>(NotNull, Parameter);
 
-                    var Message = errorMessage ?? $"{displayName} is required.";
+                    var Message = errorMessage ?? $"{MessageName} is required.";
 
                     ValidationExpressions.Add(new(Validator, Message));
                     return this;
@@ -382,7 +387,7 @@ namespace WelnoNix.Core.Validators.Rules
                     Parameter
                 );
 
-                var Message = errorMessage ?? $"{displayName} must be {exactLength} characters long.";
+                var Message = errorMessage ?? $"{MessageName} must be {exactLength} characters long.";
 
                 ValidationExpressions.Add(new(Validator, Message));
             }
@@ -412,7 +417,7 @@ namespace WelnoNix.Core.Validators.Rules
                     Parameter
                 );
 
-                var Message = errorMessage ?? $"{displayName} must have at least {minLength} characters.";
+                var Message = errorMessage ?? $"{MessageName} must have at least {minLength} characters.";
 
                 ValidationExpressions.Add(new (Validator, Message));
             }
@@ -442,7 +447,7 @@ namespace WelnoNix.Core.Validators.Rules
                     Parameter
                 );
 
-                var Message = errorMessage ?? $"{displayName} must have at most {maxLength} characters.";
+                var Message = errorMessage ?? $"{MessageName} must have at most {maxLength} characters.";
 
                 ValidationExpressions.Add(new(Validator, Message));
             }
@@ -477,7 +482,7 @@ namespace WelnoNix.Core.Validators.Rules
                     Parameter
                 );
 
-                var Message = errorMessage ?? $"{displayName} must have length between {minLength} and {maxLength} characters.";
+                var Message = errorMessage ?? $"{MessageName} must have length between {minLength} and {maxLength} characters.";
 
                 ValidationExpressions.Add(new(Validator, Message));
             }
@@ -506,7 +511,7 @@ namespace WelnoNix.Core.Validators.Rules
                     Parameter
                 );
 
-                var Message = errorMessage ?? $"{displayName} is not a valid email.";
+                var Message = errorMessage ?? $"{MessageName} is not a valid email.";
 
                 ValidationExpressions.Add(new(Validator, Message));
             }
@@ -536,7 +541,7 @@ namespace WelnoNix.Core.Validators.Rules
                     Parameter
                 );
 
-                var Message = errorMessage ?? $"{displayName} does not match the required pattern.";
+                var Message = errorMessage ?? $"{MessageName} does not match the required pattern.";
 
                 ValidationExpressions.Add(new(Validator, Message));
             }
@@ -662,7 +667,7 @@ namespace WelnoNix.Core.Validators.Rules
 
             var OpName = GetOpName(compareFactory);
 
-            var Message = errorMessage ?? BuildDefaultMessage(displayName, OpName, value!);
+            var Message = errorMessage ?? BuildDefaultMessage(MessageName, OpName, value!);
 
             ValidationExpressions.Add(new (Lambda, Message));
 
