@@ -165,7 +165,7 @@ public class OpenApiTests
     {
         var (app, client) = await Start("Development", builder =>
         {
-            builder.Services.AddGlobalFilters().AddMvcCore(o => o.Filters.Add<ValidationFilters>()).AddApplicationPart(typeof(OpenApiTests).Assembly);
+            builder.Services.AddGlobalFilters().AddMvcCore().AddApplicationPart(typeof(OpenApiTests).Assembly);
         }, app => app.MapControllers());
         await using var running = app;
 

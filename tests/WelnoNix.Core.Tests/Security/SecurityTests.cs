@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Swashbuckle.AspNetCore.Annotations;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Text.Json;
 using WelnoNix.Core.Contexts;
 using WelnoNix.Core.GlobalExceptions;
@@ -44,9 +45,22 @@ public static class InventoryEndpoint
     }
 }
 
+public static class GadgetsEndpoint
+{
+    public static void Map(IEndpointRouteBuilder app)
+    {
+        var (versionSet, route, parent) = app.ConfigureEndpoint(typeof(GadgetsEndpoint), "ms-gadgets", "Gadgets", "Gadgets", 1.0, "Gadgets");
+        app.MapGroup(route).MapGet("", GetAll)
+            .WithSecurityOperation(parent, versionSet, "ListGadgets", new SwaggerOperationAttribute("Listar", "Lista los gadgets"),
+                isAllowAnonymous: false, policies: ["Gadgets.List"]);
+    }
+
+    static Item[] GetAll() => [new("gizmo")];
+}
+
 public class SecurityTests
 {
-    static async Task<WebApplication> Start(string? securityApiUrl = null)
+    static async Task<WebApplication> Start(string? securityApiUrl = null, Action<IEndpointRouteBuilder>? map = null)
     {
         var builder = WebApplication.CreateBuilder();
         builder.WebHost.UseTestServer();
@@ -61,7 +75,7 @@ public class SecurityTests
         app.UseAuthorization();
         if (securityApiUrl != null)
             app.UseMiddleware<AccessMiddleware>(app);
-        InventoryEndpoint.Map(app);
+        (map ?? InventoryEndpoint.Map)(app);
         app.MapGet("/permission", () => "ok").RequireAuthorization("Inventory.List");
         await app.StartAsync();
         return app;
@@ -153,5 +167,41 @@ public class SecurityTests
         var unconfigured = await app.GetTestClient().WithToken(("user_id", "u1"), ("scope", "Inventory.Create")).PostAsJsonAsync("/Inventory/v1/items", new Item("x"));
         Assert.Equal(HttpStatusCode.BadRequest, unconfigured.StatusCode);
         Assert.True(JsonDocument.Parse(await unconfigured.Content.ReadAsStringAsync()).RootElement.GetProperty("InvalidParams").TryGetProperty("Access", out _));
+    }
+
+    [Fact]
+    public async Task Endpoints_mapped_with_method_groups_reach_the_catalogue_and_are_granted()
+    {
+        var (securityApi, url) = await SecurityHost.StartSecurityApi("--Grants:clerk:0=ListGadgets");
+        await using var stopSecurityApi = securityApi;
+        await using var app = await Start(url, GadgetsEndpoint.Map);
+        var management = new AccessByEndpointManagement(app, app.Services.GetRequiredService<ApiSubscription>());
+
+        Assert.Equal(["GadgetsEndpoint"], management.GetAccessInformation().Select(a => a.Name));
+        await management.NotifyAccess(management.GetAccessInformation());
+
+        var clerk = app.GetTestClient().WithToken(("user_id", "u1"), ("role", "clerk"), ("scope", "Gadgets.List"));
+        Assert.Equal(HttpStatusCode.OK, (await clerk.GetAsync("/Gadgets/v1")).StatusCode);
+    }
+
+    [Fact]
+    public async Task Access_checks_close_their_hub_connections()
+    {
+        var (securityApi, url) = await SecurityHost.StartSecurityApi("--Grants:clerk:0=ListItems");
+        await using var stopSecurityApi = securityApi;
+        await using var app = await Start(url);
+        var management = new AccessByEndpointManagement(app, app.Services.GetRequiredService<ApiSubscription>());
+        await management.NotifyAccess(management.GetAccessInformation());
+
+        var clerk = app.GetTestClient().WithToken(("user_id", "u1"), ("role", "clerk"), ("scope", "Inventory.List"));
+        for (var i = 0; i < 3; i++)
+            Assert.Equal(HttpStatusCode.OK, (await clerk.GetAsync("/Inventory/v1/items")).StatusCode);
+
+        var port = new Uri(url).Port;
+        int Open() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+            .Count(c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
+        for (var waited = 0; Open() > 0 && waited < 50; waited++)
+            await Task.Delay(100);
+        Assert.Equal(0, Open());
     }
 }

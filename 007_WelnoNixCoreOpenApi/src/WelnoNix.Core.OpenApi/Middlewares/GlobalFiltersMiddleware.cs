@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using WelnoNix.Core.OpenApi.Filters;
 
 namespace WelnoNix.Core.OpenApi.Middlewares;
 
@@ -7,7 +8,7 @@ public static class GlobalFiltersMiddleware
     public static IServiceCollection AddGlobalFilters(this IServiceCollection services)
     {
         services.AddRazorPages();
-        services.AddMvc();
+        services.AddMvc(options => options.Filters.Add<ValidationFilters>());
         return services;
     }
 }

@@ -14,7 +14,7 @@ public static class SignalRFuntions
     {
         bool HasAccess = false;
 
-        HubConnection? Connection = CreateConnections(ApiSubscription);
+        await using HubConnection? Connection = CreateConnections(ApiSubscription);
         if (Connection is not null)
         {
             if (await StartAsync(Connection))
@@ -32,7 +32,7 @@ public static class SignalRFuntions
     public static async ValueTask NotifyAccess(ApiSubscription ApiSubscription,IEnumerable<AccessInformation> AccessInformation)
     {
 
-        var Connection = CreateConnections(ApiSubscription);
+        await using var Connection = CreateConnections(ApiSubscription);
         if (Connection is not null)
         {
             if (await StartAsync(Connection))

@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.Routing.Patterns;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace WelnoNix.Core.Security.Services;
 
@@ -45,17 +46,13 @@ public class AccessByEndpointManagement(IEndpointRouteBuilder EndpointRouteBuild
 
             // Filtrar los grupos por el nombre del acceso
             if (AccessName is not null)
-                groupedBySecurityAttribute = groupedBySecurityAttribute.Where(c => c.Metadata.FirstOrDefault()
-                                                                               ?.Metadata.GetMetadata<MethodInfo>()
-                                                                                ?.ReflectedType?.ReflectedType?.Name == AccessName).ToList();
+                groupedBySecurityAttribute = groupedBySecurityAttribute.Where(c => EndpointClassName(c.Metadata.FirstOrDefault()) == AccessName).ToList();
 
             // Iterar a través de cada grupo
             foreach (var groupWithSecurityAttribute in groupedBySecurityAttribute)
             {
                 // Obtener el nombre del controlador solo si el grupo tiene elementos
-                string controllerName = groupWithSecurityAttribute.Metadata.FirstOrDefault()
-                                                                           ?.Metadata.GetMetadata<MethodInfo>()
-                                                                           ?.ReflectedType?.ReflectedType?.Name;
+                string controllerName = EndpointClassName(groupWithSecurityAttribute.Metadata.FirstOrDefault());
                 if (controllerName is not null)
                 {
                     // Crear un objeto AccessInformation para el ParentEndpoint
@@ -114,6 +111,16 @@ public class AccessByEndpointManagement(IEndpointRouteBuilder EndpointRouteBuild
         }
 
         return AccesInformation;
+    }
+
+    /// <summary>
+    /// Nombre de la clase del endpoint: la que declara el manejador (grupo de métodos),
+    /// o la que contiene la clase que el compilador genera para una lambda.
+    /// </summary>
+    private static string EndpointClassName(Endpoint Endpoint)
+    {
+        Type type = Endpoint?.Metadata.GetMetadata<MethodInfo>()?.ReflectedType;
+        return (type?.IsDefined(typeof(CompilerGeneratedAttribute), false) == true ? type.DeclaringType : type)?.Name;
     }
 
     /// <summary>
