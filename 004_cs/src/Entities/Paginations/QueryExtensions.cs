@@ -16,38 +16,49 @@ public static class PaginationQueryExtensions
 
         foreach (var filter in filters)
         {
-            var memberExpression = GetNestedPropertyExpression(param, filter.Property);
-            if (memberExpression == null)
-                continue;
+            // Una propiedad "A||B" se cumple cuando se cumple en cualquiera de sus partes.
+            Expression? anyPart = null;
 
-            var propertyType = memberExpression.Type;
-
-            try
+            foreach (var part in filter.Property.Split("||"))
             {
-                var constant = TypedConstant(filter.Value, propertyType);
-                Expression? filterExpression = filter.Operator switch
+                var memberExpression = GetNestedPropertyExpression(param, part.Trim());
+                if (memberExpression == null)
+                    continue;
+
+                var propertyType = memberExpression.Type;
+
+                try
                 {
-                    "==" or "=" => Expression.Equal(memberExpression, constant),
-                    "!=" => Expression.NotEqual(memberExpression, constant),
-                    ">" => Expression.GreaterThan(memberExpression, constant),
-                    ">=" => Expression.GreaterThanOrEqual(memberExpression, constant),
-                    "<" => Expression.LessThan(memberExpression, constant),
-                    "<=" => Expression.LessThanOrEqual(memberExpression, constant),
-                    "contains" when propertyType == typeof(string) =>
-                        Expression.Call(memberExpression, "Contains", null, constant),
+                    var constant = TypedConstant(filter.Value, propertyType);
+                    Expression? filterExpression = filter.Operator switch
+                    {
+                        "==" or "=" => Expression.Equal(memberExpression, constant),
+                        "!=" => Expression.NotEqual(memberExpression, constant),
+                        ">" => Expression.GreaterThan(memberExpression, constant),
+                        ">=" => Expression.GreaterThanOrEqual(memberExpression, constant),
+                        "<" => Expression.LessThan(memberExpression, constant),
+                        "<=" => Expression.LessThanOrEqual(memberExpression, constant),
+                        "contains" when propertyType == typeof(string) =>
+                            Expression.Call(memberExpression, "Contains", null, constant),
 
-                    _ => null
-                };
+                        _ => null
+                    };
 
-                if (filterExpression != null)
-                    combinedExpression = combinedExpression == null
-                        ? filterExpression
-                        : Expression.AndAlso(combinedExpression, filterExpression);
+                    if (filterExpression != null)
+                        anyPart = anyPart == null
+                            ? filterExpression
+                            : Expression.OrElse(anyPart, filterExpression);
+                }
+                catch
+                {
+                    continue;
+                }
             }
-            catch
-            {
-                continue;
-            }
+
+            if (anyPart != null)
+                combinedExpression = combinedExpression == null
+                    ? anyPart
+                    : Expression.AndAlso(combinedExpression, anyPart);
         }
 
         if (combinedExpression == null)

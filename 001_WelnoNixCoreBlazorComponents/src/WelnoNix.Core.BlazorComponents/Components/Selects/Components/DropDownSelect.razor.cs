@@ -298,7 +298,7 @@ public class DropDownSelect<TItem, TType> : ComponentBase
     {
         Options.Clear();
         Data
-            .OrderBy(OrderField)
+            .OrderBy(item => OrderField?.Invoke(item) ?? ValueField?.Invoke(item))
             .ToList()
             .ForEach(item =>
             {
@@ -496,30 +496,6 @@ public class DropDownSelect<TItem, TType> : ComponentBase
     private void PerformSearch(ChangeEventArgs e)
     {
         SearchTerm = e.Value!.ToString();
-        Options.Clear();
-        Data.OrderBy(OrderField).ToList().ForEach(item =>
-        {
-            var text = TextField?.Invoke(item) ?? "";
-            if (text!.ToLower().Trim().Contains(SearchTerm!.ToLower().Trim()))
-            {
-                var value = ValueField!.Invoke(item);
-                var order = OrderField?.Invoke(item) ?? value;
-                var optGroup = OptGroupField?.Invoke(item);
-                var keyWords = KeyWordsField?.Invoke(item);
-                if (value is not null)
-                {
-                    Options.Add(new DropDownSelectOption
-                    {
-                        Value = value,
-                        Text = text,
-                        Order = order!,
-                        OptGroup = optGroup,
-                        KeyWords = keyWords ?? [],
-                        Selected = ValueArray!.Any(x => x == value)
-                    });
-                }
-            }
-        });
     }
 
     protected async Task OnKeyDown(KeyboardEventArgs e)
@@ -529,7 +505,8 @@ public class DropDownSelect<TItem, TType> : ComponentBase
             case "ArrowUp" when isActive:
             case "ArrowDown" when isActive:
             {
-                await SearchInput!.Element!.Value.FocusAsync();
+                if (DisplaySearch)
+                    await SearchInput!.Element!.Value.FocusAsync();
                 Func<DropDownSelectOption, bool>? filter = null;
 
                 // Check if the user is searching

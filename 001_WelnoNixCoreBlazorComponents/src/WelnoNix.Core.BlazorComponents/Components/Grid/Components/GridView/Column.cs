@@ -192,13 +192,10 @@ public class Column<TItem> : ComponentBase
 
     private async Task OnFilterChanged(string value)
     {
-        if (value.Trim().Length < 2)
+        if (value.Trim().Length == 1)
             return;
 
         CurrentFilterValue = value;
-
-        if (string.IsNullOrWhiteSpace(value))
-            return;
 
         var filter = new FilterFromQuery
         {

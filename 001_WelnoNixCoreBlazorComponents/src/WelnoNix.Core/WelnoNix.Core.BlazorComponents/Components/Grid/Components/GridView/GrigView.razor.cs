@@ -312,6 +312,7 @@ namespace WelnoNix.Core.BlazorComponents.Components.Grid.Components.GridView
                 return;
             }
             var filters = new List<FilterFromQuery>();
+            var textProperties = new List<string>();
 
             foreach (var prop in VisiblePropertyNames)
             {
@@ -319,13 +320,17 @@ namespace WelnoNix.Core.BlazorComponents.Components.Grid.Components.GridView
 
                 if (propInfo?.PropertyType != typeof(string))
                     continue;
+                textProperties.Add(prop);
+            }
+
+            // Un solo filtro "A||B||C": el término puede estar en cualquiera de las columnas de texto visibles.
+            if (textProperties.Count > 0)
                 filters.Add(new FilterFromQuery
                 {
-                    Property = prop,
+                    Property = string.Join("||", textProperties),
                     Operator = "contains",
                     Value = incoming.Value!.Trim()
                 });
-            }
 
             if (ActiveFilters.Count > 0)
                 filters.AddRange(ActiveFilters);
