@@ -173,7 +173,7 @@ namespace WelnoNix.Core.Validators.Rules
         {
             if (!ValidationExpression.Compile().Invoke(instance!))
             {
-                Failures.Add(new Failure(RulePropertyName, displayName ?? RulePropertyName, Enumerator.Current.ErrorMessage));
+                Failures.Add(new Failure(RulePropertyName, MessageName, Enumerator.Current.ErrorMessage));
                 Continue = !stopOnFirstFailure;
             }
         }
@@ -192,7 +192,7 @@ namespace WelnoNix.Core.Validators.Rules
         {
             if (instance is null)
             {
-                Failures.Add(new Failure(RulePropertyName, displayName ?? RulePropertyName, Enumerator.Current.ErrorMessage));
+                Failures.Add(new Failure(RulePropertyName, MessageName, Enumerator.Current.ErrorMessage));
                 Continue = !stopOnFirstFailure;
             }
         }
@@ -215,7 +215,7 @@ namespace WelnoNix.Core.Validators.Rules
         }
 
         /// <summary>
-        /// Gets the name used in the default messages: the display name or, as in the failures, the property name.
+        /// Gets the display name, or the property name when the rule has none: the name that failures and default messages use.
         /// </summary>
         private string MessageName => displayName ?? RulePropertyName;
 
