@@ -90,7 +90,7 @@ public class RepositoriesTests(PostgresDatabase database) : IClassFixture<Postgr
     }
 
     [Fact]
-    public async Task Pages_without_a_sort_keep_the_configured_order_or_follow_creation()
+    public async Task Pages_without_a_known_sort_keep_the_configured_order_or_follow_creation()
     {
         using var provider = Provider("t-order");
         using var scope = provider.CreateScope();
@@ -104,6 +104,13 @@ public class RepositoriesTests(PostgresDatabase database) : IClassFixture<Postgr
 
         var configured = await gadgets.GetAsync(new PaginationFromQuery { RecordsPerPage = 4 }, null, c => c.OrderBy(g => g.Name));
         Assert.Equal(["order01", "order02", "order03", "order04"], configured.Records.Select(g => g.Name));
+
+        var unknown = await gadgets.GetAsync(new PaginationFromQuery { Sort = "[{\"Property\":\"Nmae\",\"Descending\":false}]" });
+        Assert.Equal(4, unknown.Cant);
+        Assert.Equal(["order04", "order03", "order02", "order01"], unknown.Records.Select(g => g.Name));
+
+        var known = await gadgets.GetAsync(new PaginationFromQuery { Sort = "[{\"Property\":\"Nmae\",\"Descending\":false},{\"Property\":\"Name\",\"Descending\":false}]" });
+        Assert.Equal(["order01", "order02", "order03", "order04"], known.Records.Select(g => g.Name));
     }
 
     [Fact]

@@ -121,7 +121,7 @@ public static class PaginationQueryExtensions
                 isFirst = false;
             }
 
-            return orderedQuery ?? (IOrderedQueryable<TEntity>)queryable;
+            return orderedQuery ?? (IOrderedQueryable<TEntity>)queryable.Provider.CreateQuery<TEntity>(queryable.Expression);
         };
     }
 
