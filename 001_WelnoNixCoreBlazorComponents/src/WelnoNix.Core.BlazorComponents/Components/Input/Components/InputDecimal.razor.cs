@@ -173,7 +173,7 @@ public class InputDecimal<TValue> : InputBase<TValue>
         {
             result = default!;
             validationErrorMessage = null;
-            return false;
+            return true;
         }
 
         // Usamos la normalización para aceptar comas y puntos

@@ -10,8 +10,14 @@ public class InputSelectNumber<TValue> : InputSelect<TValue>
     protected override bool TryParseValueFromString(string value, out TValue result, out string validationErrorMessage)
     {
 
-        if (typeof(TValue) == typeof(int) || (typeof(TValue).IsGenericType && typeof(TValue).GetGenericTypeDefinition().Equals(typeof(Nullable<>))))
+        if (typeof(TValue) == typeof(int) || typeof(TValue) == typeof(int?))
         {
+            if (typeof(TValue) == typeof(int?) && string.IsNullOrEmpty(value))
+            {
+                result = default!;
+                validationErrorMessage = null!;
+                return true;
+            }
 
             if (int.TryParse(value, out var intOutput))
             {

@@ -25,7 +25,7 @@ public class InputTextTitle<TValue> : InputBase<TValue>
         builder.AddAttribute(3, "type", "text");
         builder.AddAttribute(4, "class", CssClass);
         builder.AddAttribute(5, "value", FormatValue(this.CurrentValueAsString));
-        builder.AddAttribute(6, "oninput", EventCallback.Factory.CreateBinder<string>(this, __value => this.CurrentValueAsString = __value, CurrentValueAsString));
+        builder.AddAttribute(6, "oninput", EventCallback.Factory.CreateBinder<string>(this, __value => this.CurrentValueAsString = FormatValue(__value), CurrentValueAsString));
         builder.CloseElement();
 
     }

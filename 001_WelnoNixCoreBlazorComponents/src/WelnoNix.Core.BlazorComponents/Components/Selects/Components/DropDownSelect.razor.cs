@@ -203,7 +203,7 @@ public class DropDownSelect<TItem, TType> : ComponentBase
     {
         var text = !SelectedOptions.Any()
             // Nothing selected, return first text
-            ? Options.First().Text
+            ? Options.FirstOrDefault()?.Text
             : SelectedOptions.First()!.Text;
         return text;
     }
@@ -415,7 +415,7 @@ public class DropDownSelect<TItem, TType> : ComponentBase
     {
         if (typeof(TType) == typeof(string))
         {
-            return [Value!.ToString()!];
+            return IsMultiple ? Value!.ToString()!.Split(',') : [Value!.ToString()!];
         }
 
         if (typeof(TType) == typeof(int))
@@ -474,9 +474,11 @@ public class DropDownSelect<TItem, TType> : ComponentBase
         _ = InvokeAsync(StateHasChanged);
     }
 
-    private void ToggleDropDown()
+    private async Task ToggleDropDown()
     {
         isActive = !isActive;
+        if (!isActive && IsMultiple && DelayValueChangedCallUntilClose!.Value)
+            await InvokeValueChanged();
     }
 
     private async Task SelectAll()
@@ -515,6 +517,10 @@ public class DropDownSelect<TItem, TType> : ComponentBase
                     filter = (_) => _.Text!.ToLower().Trim().Contains(SearchTerm!.ToLower().Trim());
                 }
 
+                // Nothing to move through
+                if (!Options.Any(filter ?? (_ => true)))
+                    break;
+
                 var selectedIndex = !string.IsNullOrWhiteSpace(SearchTerm)
                     ? Options.Where(filter!).ToList().IndexOf(Options.Where(filter!)
                         .FirstOrDefault(x => x.Selected)!)
@@ -538,8 +544,8 @@ public class DropDownSelect<TItem, TType> : ComponentBase
             case "ArrowDown":
                 isActive = true;
                 break;
-            case "Escape":
-                isActive = false;
+            case "Escape" when isActive:
+                await ToggleDropDown();
                 break;
             case "Enter" when !isActive:
                 isActive = false;
@@ -548,16 +554,17 @@ public class DropDownSelect<TItem, TType> : ComponentBase
             {
                 if (!string.IsNullOrEmpty(SearchTerm))
                 {
-                    var option = Options.FirstOrDefault();
-                    var selectedIndex = Options.IndexOf(option!);
-                    SelectItem = MoveSelectionDown(selectedIndex)!;
-                    isActive = false;
+                    var option = FilteredOptions.FirstOrDefault();
+                    if (option is not null)
+                        await HandleOptionClick(option);
+                    if (isActive)
+                        await ToggleDropDown();
                 }
                 else
                 {
                     if (Value != null)
                     {
-                        isActive = false;
+                        await ToggleDropDown();
                     }
                     else
                     {
@@ -603,7 +610,7 @@ public class DropDownSelect<TItem, TType> : ComponentBase
 
     private DropDownSelectOption? MoveSelectionDown(int SelectedIndex)
     {
-        if (SelectedIndex == -1)
+        if (SelectedIndex == -1 && string.IsNullOrWhiteSpace(SearchTerm))
             SelectedIndex = Options.Count - 1;
 
         // Check if the user is searching

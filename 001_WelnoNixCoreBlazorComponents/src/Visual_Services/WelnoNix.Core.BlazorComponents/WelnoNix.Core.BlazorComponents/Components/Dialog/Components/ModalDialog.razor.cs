@@ -324,7 +324,7 @@ namespace WelnoNix.Core.BlazorComponents.Components.Dialog.Components
         }
 
 
-        private static bool IsInitialized { get; set; } = true;
+        private bool IsInitialized { get; set; } = true;
         public void Dispose()
         {
             Dispose(true);
