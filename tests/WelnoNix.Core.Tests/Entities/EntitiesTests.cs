@@ -24,6 +24,9 @@ public class Item
     public int? Shelf { get; set; }
     public Item? Parent { get; set; }
     public List<Tag> Tags { get; set; } = [];
+    public List<string> Labels { get; set; } = [];
+    public Guid Key { get; set; }
+    public DayOfWeek? Day { get; set; }
 }
 
 public record ItemCreated(string Name) : IDomainEvent;
@@ -52,7 +55,7 @@ public class EntitiesTests
 {
     static IQueryable<Item> Items() => new List<Item>
     {
-        new() { Id = "1", Name = "Apple", Code = "A1", Stock = 3, Shelf = 1, Tags = [new() { Name = "fruit" }] },
+        new() { Id = "1", Name = "Apple", Code = "A1", Stock = 3, Shelf = 1, Tags = [new() { Name = "fruit" }], Labels = ["ripe"], Key = Guid.Parse("0195f3a2-0000-7000-8000-000000000001"), Day = DayOfWeek.Monday },
         new() { Id = "2", Name = "Banana", Code = "B2", Stock = 0, Tags = [new() { Name = "fruit" }, new() { Name = "yellow" }] },
         new() { Id = "3", Name = "Carrot", Code = "C3", Stock = 7, Shelf = 4, Parent = new() { Name = "Veg" } },
     }.AsQueryable();
@@ -112,6 +115,9 @@ public class EntitiesTests
             new FilterFromQuery { Property = "Tags.Name", Operator = "contains", Value = "FRUIT" },
             new FilterFromQuery { Property = "Name", Operator = "!=", Value = "Apple" }]);
         Assert.Equal(["Banana"], both.Select(i => i.Name));
+
+        var labels = Items().ApplyFilters([new FilterFromQuery { Property = "Labels", Operator = "contains", Value = "RIP" }]);
+        Assert.Equal(["Apple"], labels.Select(i => i.Name));
     }
 
     [Fact]
@@ -122,6 +128,15 @@ public class EntitiesTests
 
         Assert.Equal(["Carrot"], Items().ApplyFilters([new FilterFromQuery { Property = "Stock", Operator = ">", Value = "4" }]).Select(i => i.Name));
         Assert.Equal(["Apple"], Items().ApplyFilters([new FilterFromQuery { Property = "Shelf", Operator = "=", Value = "1" }]).Select(i => i.Name));
+
+        Assert.Equal(["Apple"], Items().ApplyFilters([new FilterFromQuery { Property = "Key", Operator = "=", Value = "0195f3a2-0000-7000-8000-000000000001" }]).Select(i => i.Name));
+        Assert.Equal(["Apple"], Items().ApplyFilters([new FilterFromQuery { Property = "Day", Operator = "=", Value = "monday" }]).Select(i => i.Name));
+        var key = new PaginationFromQuery { Filter = "[{\"Property\":\"Key\",\"Operator\":\"==\",\"Value\":\"0195f3a2-0000-7000-8000-000000000001\"}]" };
+        Assert.Equal(["Apple"], Items().ApplyFilterIfIsNotNull(key).Select(i => i.Name));
+
+        Assert.Equal(["Apple", "Carrot"], Items().ApplyFilters([new FilterFromQuery { Property = "Stock", Operator = ">=", Value = "3" }]).Select(i => i.Name));
+        Assert.Equal(["Apple", "Banana"], Items().ApplyFilters([new FilterFromQuery { Property = "Stock", Operator = "<=", Value = "3" }]).Select(i => i.Name));
+        Assert.Equal(["Banana"], Items().ApplyFilters([new FilterFromQuery { Property = "Stock", Operator = "==", Value = "0" }]).Select(i => i.Name));
     }
 
     [Fact]

@@ -413,7 +413,13 @@ public static class PaginationQueryExtensions
         return current;
     }
     static ConstantExpression TypedConstant(object? value, Type propertyType)
-        => Expression.Constant(Convert.ChangeType(value, Nullable.GetUnderlyingType(propertyType) ?? propertyType), propertyType);
+    {
+        var type = Nullable.GetUnderlyingType(propertyType) ?? propertyType;
+        var typed = type.IsEnum ? Enum.Parse(type, value!.ToString()!, true)
+            : type == typeof(Guid) ? Guid.Parse(value!.ToString()!)
+            : Convert.ChangeType(value, type);
+        return Expression.Constant(typed, propertyType);
+    }
 
     static Expression BuildComparison(
         Expression left,
@@ -431,7 +437,7 @@ public static class PaginationQueryExtensions
 
         return op switch
         {
-            "=" =>
+            "=" or "==" =>
                 Expression.Equal(
                     left,
                     Typed()),
@@ -448,6 +454,16 @@ public static class PaginationQueryExtensions
 
             "<" =>
                 Expression.LessThan(
+                    left,
+                    Typed()),
+
+            ">=" =>
+                Expression.GreaterThanOrEqual(
+                    left,
+                    Typed()),
+
+            "<=" =>
+                Expression.LessThanOrEqual(
                     left,
                     Typed()),
 
@@ -519,8 +535,9 @@ public static class PaginationQueryExtensions
                 elementType!,
                 "e");
 
-        var memberExpr =
-            BuildPropertyExpression(
+        var memberExpr = string.IsNullOrEmpty(childPath)
+            ? elementParam
+            : BuildPropertyExpression(
                 elementParam,
                 childPath);
 

@@ -32,6 +32,7 @@ public class OAuth2Service : IOAuth2Service
         ]);
 
         var response = await Client.PostAsync(TokenEndpoint, content);
+        response.EnsureSuccessStatusCode();
         var json = JObject.Parse(await response.Content.ReadAsStringAsync());
         return json["access_token"].ToString();
     }
