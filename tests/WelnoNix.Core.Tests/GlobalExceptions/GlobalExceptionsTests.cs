@@ -18,6 +18,7 @@ public class GlobalExceptionsTests
         ["validation"] = () => new ValidationException([new Failure("Name", "Nombre", "Nombre is required."), new Failure("Name", "Nombre", "Too short")]),
         ["business"] = () => new BusinessException("Regla", "No se puede"),
         ["argument"] = () => new ArgumentException("bad arg"),
+        ["argument-null"] = () => new ArgumentNullException("name"),
         ["update"] = () => new UpdateException("falló", ["Product"]),
         ["unauthorized"] = () => new UnauthorizedAccessException("who"),
         ["forbidden"] = () => new ForbiddenException("no"),
@@ -43,6 +44,7 @@ public class GlobalExceptionsTests
     [InlineData("validation", 400, "6.5.1", null)]
     [InlineData("business", 400, "6.5.1", "Regla")]
     [InlineData("argument", 400, "6.5.1", "Argumento inválido")]
+    [InlineData("argument-null", 400, "6.5.1", "Argumento inválido")]
     [InlineData("update", 400, "6.5.1", "Error de actualización.")]
     [InlineData("forbidden", 403, "6.5.3", "Acceso Denegado")]
     [InlineData("notfound", 404, "6.5.4", "El recurso solicitado no fue encontrado")]

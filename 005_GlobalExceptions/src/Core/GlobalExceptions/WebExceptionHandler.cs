@@ -40,6 +40,8 @@ public class WebExceptionHandler : IWebExceptionHandler
   public async ValueTask<Problem> Handle(Exception ex, bool includeDetails, System.Diagnostics.StackTrace originalTrace)
   {
     var exceptionType = ex.GetType();
+    while (exceptionType.BaseType != null && !_exceptionHandlers.ContainsKey(exceptionType))
+      exceptionType = exceptionType.BaseType;
 
     if (_exceptionHandlers.TryGetValue(exceptionType, out var handlerType))
     {
