@@ -42,6 +42,24 @@ public class ProductProfile : MappingProfile
     }
 }
 
+public class Crate
+{
+    public Part[] Parts { get; set; } = [];
+    public List<Part> Items { get; set; } = [];
+    public List<Part> Loose { get; set; } = [];
+    public string? Count { get; set; }
+    public int? Weight { get; set; }
+}
+
+public class CrateDto
+{
+    public List<PartDto> Parts { get; set; } = [];
+    public PartDto[] Items { get; set; } = [];
+    public HashSet<PartDto> Loose { get; set; } = [];
+    public int? Count { get; set; }
+    public int Weight { get; set; }
+}
+
 public class Invoice { public string Code { get; set; } = ""; public decimal Total { get; set; } }
 public class InvoiceDto { public string Code { get; set; } = ""; public string TotalText { get; set; } = ""; }
 
@@ -105,6 +123,23 @@ public class MapperTests
         var dto = mapper.Map<Invoice, InvoiceDto>(new Invoice { Code = "ab-1", Total = 4.5m })!;
         Assert.Equal(("AB-1", "4.50"), (dto.Code, dto.TotalText));
         Assert.Equal("ab-1", mapper.Map<InvoiceDto, Invoice>(new InvoiceDto { Code = "ab-1", TotalText = "4.50" })!.Code);
+    }
+
+    [Fact]
+    public void Arrays_and_sets_map_element_wise_and_loose_values_do_not_break_the_map()
+    {
+        var mapper = Mapper();
+        var crate = new Crate { Parts = [new() { Sku = "A" }], Items = [new() { Sku = "B" }], Loose = [new() { Sku = "C" }], Count = "abc" };
+
+        var dto = mapper.Map<Crate, CrateDto>(crate)!;
+        Assert.Equal(["A", "B", "C"], dto.Parts.Concat(dto.Items).Concat(dto.Loose).Select(p => p.Sku));
+        Assert.Null(dto.Count);
+        Assert.Equal(12, mapper.Map<Crate, CrateDto>(new Crate { Count = "12" })!.Count);
+
+        var existing = new CrateDto { Weight = 5 };
+        mapper.Map(crate, existing);
+        Assert.Equal(["A", "B", "C"], existing.Parts.Concat(existing.Items).Concat(existing.Loose).Select(p => p.Sku));
+        Assert.Equal(0, existing.Weight);
     }
 
     [Fact]

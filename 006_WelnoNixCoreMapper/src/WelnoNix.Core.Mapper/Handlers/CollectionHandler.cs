@@ -15,7 +15,7 @@ public class CollectionHandler : IPropertyMappingHandler
             var TSource = TypeUtils.GetElementType(srcProp.PropertyType);
             var TDest = TypeUtils.GetElementType(dstProp.PropertyType);
 
-            if (TSource == null || TDest == null)
+            if (!TypeUtils.CanMapElements(TSource, TDest))
                 return null;
 
             dynamic? compiled = ((dynamic?)service)?.GetOrCompileMapper(TSource, TDest);
@@ -26,7 +26,11 @@ public class CollectionHandler : IPropertyMappingHandler
             MethodCallExpression toList= TypeUtils.BuildToListCall(selectCall, TDest);
             Expression destFinal       = TypeUtils.IsQueryable(dstProp.PropertyType)
                                        ? TypeUtils.BuildAsQueryableCall(toList, TDest)
-                                       : Expression.Convert(toList, dstProp.PropertyType);
+                                       : dstProp.PropertyType.IsArray
+                                       ? Expression.Call(typeof(Enumerable), nameof(Enumerable.ToArray), [TDest], toList)
+                                       : dstProp.PropertyType.IsAssignableFrom(toList.Type)
+                                       ? Expression.Convert(toList, dstProp.PropertyType)
+                                       : Expression.New(dstProp.PropertyType.GetConstructor([typeof(IEnumerable<>).MakeGenericType(TDest!)])!, toList);
 
             var nullCheck    = Expression.Equal(srcAccess, Expression.Constant(null, srcProp.PropertyType));
             var defaultValue = Expression.Constant(null, dstProp.PropertyType);

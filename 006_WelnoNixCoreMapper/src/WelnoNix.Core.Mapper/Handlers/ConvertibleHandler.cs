@@ -100,10 +100,14 @@ public class ConvertibleHandler : IPropertyMappingHandler
             if (underlyingType != null)
             {
                 if (string.IsNullOrWhiteSpace(value.ToString())) return default;
-                return (T?)typeof(SafeChangeTypeHelper)
-                    .GetMethod(nameof(SafeChangeTypeHelper.ChangeType), BindingFlags.Public | BindingFlags.Static)!
-                    .MakeGenericMethod(underlyingType)
-                    .Invoke(null, [value]);
+                try
+                {
+                    return (T?)typeof(SafeChangeTypeHelper)
+                        .GetMethod(nameof(SafeChangeTypeHelper.ChangeType), BindingFlags.Public | BindingFlags.Static)!
+                        .MakeGenericMethod(underlyingType)
+                        .Invoke(null, [value]);
+                }
+                catch { return default; }
             }
 
             // Try standard IConvertible conversions

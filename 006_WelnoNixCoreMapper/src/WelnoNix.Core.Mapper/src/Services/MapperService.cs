@@ -50,7 +50,7 @@ public class MapperService : IMapperService
     private static readonly System.Threading.AsyncLocal<int> _mappingDepth = new();
     private const int MaxMappingDepth = 10;
 
-    // Conjunto de mapeos actualmente en compilación (compartido a través del contexto asíncrono)
+    // Conjunto de mapeos actualmente en compilación; cada compilación anidada usa su propia copia, nunca se modifica uno compartido
     private static readonly System.Threading.AsyncLocal<HashSet<(Type Src, Type Dst)>?> _compilingNow = new();
 
     // Cachear delegados para crear objetos nulos para mejor rendimiento
@@ -257,7 +257,8 @@ public class MapperService : IMapperService
         return _mapCache.GetOrAdd((src, dst), _ =>
         {
             // Marcar este tipo como en compilación
-            (_compilingNow.Value ??= new HashSet<(Type, Type)>()).Add((src, dst));
+            var previous = _compilingNow.Value;
+            _compilingNow.Value = new HashSet<(Type, Type)>(previous ?? []) { (src, dst) };
             try
             {
                 return (Delegate)typeof(MapperCompiler)
@@ -268,7 +269,7 @@ public class MapperService : IMapperService
             finally
             {
                 // Remover este tipo de los que están en compilación
-                _compilingNow.Value?.Remove((src, dst));
+                _compilingNow.Value = previous;
             }
         });
     }
@@ -326,7 +327,7 @@ public class MapperService : IMapperService
                 var destElementType = TypeUtils.GetElementType(destProp.PropertyType);
 
                 // Si ambos tienen elementos y podemos mapear recursivamente, saltar ya que se maneja en runtime
-                if (sourceElementType != null && destElementType != null)
+                if (TypeUtils.CanMapElements(sourceElementType, destElementType))
                 {
                     continue; // El MapCollectionDynamic lo manejará en la segunda parte del método
                 }
@@ -348,7 +349,11 @@ public class MapperService : IMapperService
                 // Try explicit conversion (only works for certain cases like primitive conversions)
                 try
                 {
-                    var convertedValue = Expression.Convert(sourceMember, destProp.PropertyType);
+                    // Un origen anulable sin valor da el valor por defecto del destino
+                    var value = Nullable.GetUnderlyingType(sourceProp.PropertyType) != null && Nullable.GetUnderlyingType(destProp.PropertyType) == null
+                        ? Expression.Call(sourceMember, nameof(Nullable<int>.GetValueOrDefault), Type.EmptyTypes)
+                        : (Expression)sourceMember;
+                    var convertedValue = Expression.Convert(value, destProp.PropertyType);
                     assignments.Add(Expression.Assign(destMember, convertedValue));
                 }
                 catch
@@ -387,7 +392,7 @@ public class MapperService : IMapperService
                     var sourceElementType = TypeUtils.GetElementType(sourceProp.PropertyType);
                     var destElementType = TypeUtils.GetElementType(destProp.PropertyType);
 
-                    if (sourceElementType != null && destElementType != null)
+                    if (TypeUtils.CanMapElements(sourceElementType, destElementType))
                     {
                         var sourceValue = sourceProp.GetValue(source);
                         if (sourceValue != null)
@@ -417,6 +422,10 @@ public class MapperService : IMapperService
         var mappedEnumerable = selectMethod.Invoke(null, new[] { sourceCollection, mapper });
 
         // Ahora convertir al tipo de colección destino
+        if (targetCollectionType.IsArray)
+            return typeof(System.Linq.Enumerable).GetMethod("ToArray")!
+                .MakeGenericMethod(dstElementType).Invoke(null, [mappedEnumerable]);
+
         if (targetCollectionType.IsGenericType)
         {
             var genericDef = targetCollectionType.GetGenericTypeDefinition();
@@ -432,6 +441,6 @@ public class MapperService : IMapperService
             }
         }
 
-        return mappedEnumerable;
+        return Activator.CreateInstance(targetCollectionType, mappedEnumerable);
     }
 }

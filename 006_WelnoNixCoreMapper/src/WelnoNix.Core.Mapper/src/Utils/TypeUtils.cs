@@ -37,8 +37,12 @@ using System.Reflection;
         }
 
         public static bool IsCollection(Type t) =>
-        t != typeof(string) && t.IsGenericType &&
-        typeof(System.Collections.Generic.IEnumerable<>).MakeGenericType(t.GetGenericArguments()[0]).IsAssignableFrom(t);
+        t != typeof(string) && GetElementType(t) is { } elementType &&
+        typeof(System.Collections.Generic.IEnumerable<>).MakeGenericType(elementType).IsAssignableFrom(t);
+
+        // El compilador solo mapea elementos que son clases con constructor sin parámetros
+        public static bool CanMapElements(Type? src, Type? dst) =>
+            src is { IsClass: true } && dst is { IsClass: true } && dst.GetConstructor(Type.EmptyTypes) != null;
 
 public static Type? GetElementType(Type t)
 {
@@ -50,7 +54,7 @@ public static Type? GetElementType(Type t)
     if (t.IsGenericType)
     {
         var genericArgs = t.GetGenericArguments();
-        if (genericArgs.Length > 0)
+        if (genericArgs.Length == 1)
             return genericArgs.FirstOrDefault();
     }
 
