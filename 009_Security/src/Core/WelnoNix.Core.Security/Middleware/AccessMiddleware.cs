@@ -56,8 +56,8 @@ public class AccessMiddleware(RequestDelegate next, WebApplication app)
         if (SecurityEndpointAttribute is null)
             ThrownSecurityAttributeNull();
 
-        AccessInformations  = AccessManagement.GetAccessInformation(null, SecurityEndpointAttribute.Name);
-        SubAccessInformation SubAccessInformation = AccessInformations.SelectMany(c => c.SubAccesses).FirstOrDefault(c => c.Name == SecurityEndpointAttribute.Name);
+        var accessInformations = AccessManagement.GetAccessInformation(null, SecurityEndpointAttribute.Name);
+        SubAccessInformation SubAccessInformation = accessInformations.SelectMany(c => c.SubAccesses).FirstOrDefault(c => c.Name == SecurityEndpointAttribute.Name);
 
         if (SubAccessInformation is not null)
         {
