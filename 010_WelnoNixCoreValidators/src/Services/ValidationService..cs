@@ -51,7 +51,7 @@ public class ValidationService<T> :
     public IRule<T> AddRuleFor<TProperty>
         (Expression<Func<T, TProperty>> expression)
     {
-        return Validator.AddRuleFor(expression, expression.Parameters.ToString(), true);
+        return Validator.AddRuleFor(expression, null, true);
     }
 
     public List<IFailure> SetValidatorFor<ItemsType>(IEnumerable<ItemsType> items, Interfaces.IValidator<ItemsType> validator, string property)

@@ -2,6 +2,8 @@ using Microsoft.Extensions.DependencyInjection;
 using WelnoNix.Core.Validators;
 using WelnoNix.Core.Validators.Abstractions;
 using WelnoNix.Core.Validators.Interfaces;
+using WelnoNix.Core.Validators.Rules;
+using WelnoNix.Core.Validators.Services;
 
 namespace WelnoNix.Core.Tests.Validators;
 
@@ -139,5 +141,26 @@ public class ValidatorsTests
 
         Assert.Equal(["Code|Code must be 4 characters long.", "Amount|Amount must be greater than 0."],
             validator.Failures.Select(f => $"{f.DisplayName}|{f.ErrorMessage}"));
+
+        var service = new ValidationService<Voucher>();
+        service.AddRuleFor(v => v.Code).WithLength(4);
+        Assert.False(service.Validate(new Voucher { Code = "AB1" }));
+        Assert.Equal("Code|Code must be 4 characters long.", service.Failures.Select(f => $"{f.DisplayName}|{f.ErrorMessage}").Single());
+
+        var whole = new Rule<Order>(null, null!, false);
+        whole.WithRequirement(o => o.Lines.Count <= 2, "Máximo dos líneas");
+        Assert.False(whole.IsValid(new Order { Lines = [new(), new(), new()] }));
+        Assert.Equal("Order|Order|Máximo dos líneas", whole.Failures.Select(f => $"{f.PropertyName}|{f.DisplayName}|{f.ErrorMessage}").Single());
+    }
+
+    [Fact]
+    public void A_requirement_that_throws_counts_as_a_failure()
+    {
+        var validator = Resolve<Order>();
+        var order = Valid();
+        order.Lines = null!;
+
+        Assert.False(validator.Validate(order));
+        Assert.Contains(validator.Failures, f => $"{f.PropertyName}|{f.DisplayName}|{f.ErrorMessage}" == "Order|Pedido|Máximo dos líneas");
     }
 }

@@ -126,6 +126,8 @@ namespace WelnoNix.Core.Validators.Rules
                 catch (Exception Ex)
                 {
                     Console.WriteLine(Ex.Message);
+                    Failures.Add(new Failure(RulePropertyName, MessageName, string.IsNullOrEmpty(Enumerator.Current.ErrorMessage) ? Ex.Message : Enumerator.Current.ErrorMessage));
+                    Continue = !stopOnFirstFailure;
                 }
             }
 
@@ -208,7 +210,7 @@ namespace WelnoNix.Core.Validators.Rules
             {
                 var PropertyName = propertyExpressionField?.Body is MemberExpression ME
                     ? ME.Member.Name
-                    : propertyExpressionField!.Body.Type.Name;
+                    : propertyExpressionField?.Body.Type.Name ?? typeof(T).Name;
 
                 return PropertyName;
             }
