@@ -198,12 +198,13 @@ public class OpenApiTests
         ApiDescription Describe(params string[] names)
         {
             var description = new ApiDescription { ActionDescriptor = new ActionDescriptor() };
-            foreach (var name in names) description.ParameterDescriptions.Add(new ApiParameterDescription { Name = name });
+            foreach (var name in names) description.ParameterDescriptions.Add(new ApiParameterDescription { Name = name, Type = typeof(int), IsRequired = true });
             return description;
         }
 
         var merged = SwaggerHelper.ConflictingActionsResolver()([Describe("a", "b"), Describe("b", "c")]);
         Assert.Equal(["a", "b", "c"], merged.ParameterDescriptions.Select(p => p.Name));
+        Assert.All(merged.ParameterDescriptions, p => Assert.Equal((typeof(int), true), (p.Type, p.IsRequired)));
 
         var versioned = Describe();
         versioned.ActionDescriptor.Properties[typeof(ApiVersionModel)] = new ApiVersionModel(new ApiVersion(1, 0));

@@ -30,12 +30,12 @@ public static class OptionsApplicationMinimalApiMiddleware
             .ToList()
             .ForEach(desc =>
             {
-                var openApiDocumentTitle = swaggerDocOptions.Configuration.DocumentTitle;
+                var openApiDocumentName = desc.GroupName;
                 var documentTitle = swaggerDocOptions.Configuration.DocumentTitle + " - " + desc.GroupName;
                 var openApiRoute = $"{swaggerDocOptions.Configuration.DocumentTitle}/{desc.GroupName}/{swaggerDocOptions.Configuration.RoutePrefix}{".json"}";
 
                 options.AddDocument(
-                    openApiDocumentTitle,
+                    openApiDocumentName,
                     documentTitle,
                     openApiRoute
                     );

@@ -28,7 +28,13 @@ public static class SwaggerHelper
                             {
                                 Name = p.Name,
                                 ParameterDescriptor = p.ParameterDescriptor,
-                                Source = p.Source
+                                Source = p.Source,
+                                Type = p.Type,
+                                ModelMetadata = p.ModelMetadata,
+                                BindingInfo = p.BindingInfo,
+                                RouteInfo = p.RouteInfo,
+                                IsRequired = p.IsRequired,
+                                DefaultValue = p.DefaultValue
                             }
                         );
                 });
