@@ -233,7 +233,7 @@ namespace WelnoNix.Core.BlazorComponents.Components.Grid.Components.GridView
         }
 
 
-        #region  DropDowm
+        #region  ContextMenu
         private bool contextMenuVisible = false;
         private int contextMenuX = 0;
         private int contextMenuY = 0;

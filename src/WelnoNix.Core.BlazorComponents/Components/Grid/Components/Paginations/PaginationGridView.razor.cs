@@ -88,7 +88,7 @@ namespace WelnoNix.Core.BlazorComponents.Components.Grid.Components.Paginations
         }
 
 
-        private async Task PreviusPage()
+        private async Task PreviousPage()
         {
             CurrentPage -= 1;
             SetActions();
@@ -166,7 +166,7 @@ namespace WelnoNix.Core.BlazorComponents.Components.Grid.Components.Paginations
             builder.AddAttribute(20, "class", "justify-content-end");
             AddPageItem(builder, 21, FirstPage, PreviousPageEnabled, typeof(FeatherChevronsLeft), false, "-1");
             builder.AddMarkupContent(22, "\r\n            ");
-            AddPageItem(builder, 23, PreviusPage, PreviousPageEnabled, typeof(FeatherChevronLeft), false);
+            AddPageItem(builder, 23, PreviousPage, PreviousPageEnabled, typeof(FeatherChevronLeft), false);
             builder.AddMarkupContent(24, "\r\n            ");
             AddPageItem(builder, 25, NextPage, NextPageEnabled, typeof(FeatherChevronRight), true);
             builder.AddMarkupContent(26, "\r\n            ");
