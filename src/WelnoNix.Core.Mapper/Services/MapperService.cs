@@ -93,8 +93,7 @@ public class MapperService : IMapperService
 
             var compiled = (Func<TSource, TDestination>)_mapCache.GetOrAdd((typeof(TSource), typeof(TDestination)),
                 _ => MapperCompiler.Compile<TSource, TDestination>(this));
-            var result = compiled(source);
-            return result;
+            return compiled(source);
         }
         finally
         {

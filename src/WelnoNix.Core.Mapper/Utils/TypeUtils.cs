@@ -99,21 +99,18 @@ public static Type? GetElementType(Type t)
             var lambda = Expression.Lambda(body, param);
             
             // Crear la llamada Select(srcEnumerable, lambda)
-            var call = Expression.Call(selectMethod, srcEnumerable, lambda);
-            return call;
+            return Expression.Call(selectMethod, srcEnumerable, lambda);
         }
 
         public static MethodCallExpression BuildToListCall(Expression selectCall, Type dstElem)
         {
             var toListMethod = ToListGeneric.MakeGenericMethod(dstElem);
-            var toListCall = Expression.Call(toListMethod, selectCall);
-            return toListCall;
+            return Expression.Call(toListMethod, selectCall);
         }
 
         public static MethodCallExpression BuildAsQueryableCall(Expression toListCall, Type dstElem)
         {
             var asQueryableMethod = AsQueryableGeneric.MakeGenericMethod(dstElem);
-            var asQueryableCall = Expression.Call(asQueryableMethod, toListCall);
-            return asQueryableCall;
+            return Expression.Call(asQueryableMethod, toListCall);
         }
     }
