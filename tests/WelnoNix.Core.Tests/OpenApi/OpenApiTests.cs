@@ -258,7 +258,7 @@ public class WebApplicationSecretsHelperTests
         }
         finally
         {
-            foreach (var flag in new[] { "SetSettingsByEnviroment", "SetSecretsByEnviroment" })
+            foreach (var flag in new[] { "SetSettingsByEnvironment", "SetSecretsByEnvironment" })
                 typeof(WebApplicationSecretsHelper).GetProperty(flag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.SetValue(null, false);
             Directory.Delete(folder, true);
         }

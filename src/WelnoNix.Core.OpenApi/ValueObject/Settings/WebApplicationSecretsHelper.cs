@@ -8,22 +8,22 @@ namespace WelnoNix.Core.OpenApi.ValueObject.Settings;
 
 public static class WebApplicationSecretsHelper
 {
-    static bool SetSettingsByEnviroment { get; set; } = false;
-    static bool SetSecretsByEnviroment { get; set; } = false;
+    static bool SetSettingsByEnvironment { get; set; } = false;
+    static bool SetSecretsByEnvironment { get; set; } = false;
 
     public static void UseSettingsByEnviroment(this WebApplicationBuilder builder)
     {
-        SetSettingsByEnviroment = true;
+        SetSettingsByEnvironment = true;
     }
     public static void UseSecretsByEnviroment(this WebApplicationBuilder builder)
     {
-        SetSecretsByEnviroment = true;
+        SetSecretsByEnvironment = true;
     }
 
 
     public static string GetConnectionStringName(this WebApplicationBuilder builder, string connectionStringName)
     {
-        var connString = SetSettingsByEnviroment && SetSecretsByEnviroment
+        var connString = SetSettingsByEnvironment && SetSecretsByEnvironment
                 ? builder.Environment.IsProduction()
                     ? builder.Configuration?.GetSection("ConnectionStrings")[connectionStringName]
                     : builder.Configuration?.GetSection($"{builder.Environment.EnvironmentName}:ConnectionStrings")[connectionStringName]
@@ -45,7 +45,7 @@ public static class WebApplicationSecretsHelper
     public static string GetFileNameJson(this WebApplicationBuilder builder, string fileName, string Extension = ".json")
     {
         var extension = Extension?.TrimStart('.');
-        return SetSettingsByEnviroment && SetSecretsByEnviroment
+        return SetSettingsByEnvironment && SetSecretsByEnvironment
             ? builder.Environment.IsProduction()
                 ? $"{fileName}.{extension}"
                 : $"{fileName}:{builder.Environment.EnvironmentName}.{extension}"
@@ -58,7 +58,7 @@ public static class WebApplicationSecretsHelper
     /// </summary>
     public static void BindSection(this WebApplicationBuilder builder, string key, object instance)
     {
-        var section = SetSettingsByEnviroment && SetSecretsByEnviroment
+        var section = SetSettingsByEnvironment && SetSecretsByEnvironment
                 ? builder.Environment.IsProduction()
                     ? $"{key}"
                     : $"{builder.Environment.EnvironmentName}:{key}"
@@ -81,7 +81,7 @@ public static class WebApplicationSecretsHelper
     public static void AddJsonFile(this WebApplicationBuilder builder, string jsonName)
     {
         // 1. Resolvemos la ruta a la que deseamos apuntar, acoplándonos al sistema original
-        var filePath = SetSettingsByEnviroment
+        var filePath = SetSettingsByEnvironment
             ? builder.Environment.IsProduction()
                 ? $"{jsonName}.json"
                 : $"{jsonName}.{builder.Environment.EnvironmentName}.json"

@@ -64,7 +64,7 @@ public class ConfigureSwaggerOptions : IConfigureOptions<SwaggerGenOptions>
             Version = SwaggerDocOptions.Version,
             Title = SwaggerDocOptions.Title,
             Description = SwaggerDocOptions.Description,
-            Contact = GetContat()
+            Contact = GetContact()
         };
 
         AddDeprecated(description, text);
@@ -82,7 +82,7 @@ public class ConfigureSwaggerOptions : IConfigureOptions<SwaggerGenOptions>
     /// Retrieves contact information for the API.
     /// </summary>
     /// <returns>An <see cref="OpenApiContact"/> object containing contact details such as name, email, and URL.</returns>
-    private static OpenApiContact GetContat() => SwaggerDocOptions!.Contact is null ? new OpenApiContact() : new OpenApiContact
+    private static OpenApiContact GetContact() => SwaggerDocOptions!.Contact is null ? new OpenApiContact() : new OpenApiContact
     {
         Name = SwaggerDocOptions!.Contact.Name,
         Email = SwaggerDocOptions.Contact.Email,
