@@ -52,8 +52,7 @@ namespace WelnoNix.Core.Security.Authorizations
                     {
                         try
                         {
-                            var arr = JsonSerializer.Deserialize<string[]>(v) ?? Array.Empty<string>();
-                            return arr;
+                            return JsonSerializer.Deserialize<string[]>(v) ?? Array.Empty<string>();
                         }
                         catch
                         {

@@ -25,9 +25,9 @@ namespace WelnoNix.Core.Security.Bases
             };
 
             string groupName = Display(endpoint);
-            var apiVesionSet = app.NewApiVersionSet(groupName).Build();
+            var apiVersionSet = app.NewApiVersionSet(groupName).Build();
 
-            return (apiVesionSet, GetBaseEndpoint(endpoint, areaName), attribute);
+            return (apiVersionSet, GetBaseEndpoint(endpoint, areaName), attribute);
         }
 
         public static (ApiVersionSet apiVersionGroup, string endpoint, SecurityAttribute attribute) ConfigureEndpoint(
@@ -44,9 +44,9 @@ namespace WelnoNix.Core.Security.Bases
             };
 
             string groupName = Display(endpoint) ?? "";
-            var apiVesionSet = app.NewApiVersionSet(groupName).Build();
+            var apiVersionSet = app.NewApiVersionSet(groupName).Build();
 
-            return (apiVesionSet, GetBaseEndpoint(endpoint, areaName), attribute);
+            return (apiVersionSet, GetBaseEndpoint(endpoint, areaName), attribute);
         }
 
 

@@ -27,15 +27,15 @@ public class AccessByEndpointManagement(IEndpointRouteBuilder EndpointRouteBuild
     public IEnumerable<AccessInformation> GetAccessInformation(string AccessName = null, string SubAccessName = null)
     {
         string parentAccess = Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyProductAttribute>()?.Product;
-        List<AccessInformation> AccesInformation = [];
-        IEnumerable<IReadOnlyList<Endpoint>> Datasorce = EndpointRouteBuilder.DataSources  ?.AsEnumerable() ?.Select(c => c.Endpoints) ?? Array.Empty<IReadOnlyList<Endpoint>>();
+        List<AccessInformation> accessInformation = [];
+        IEnumerable<IReadOnlyList<Endpoint>> dataSources = EndpointRouteBuilder.DataSources  ?.AsEnumerable() ?.Select(c => c.Endpoints) ?? Array.Empty<IReadOnlyList<Endpoint>>();
 
-        foreach (IReadOnlyList<Endpoint> Endpoint in Datasorce)
+        foreach (IReadOnlyList<Endpoint> endpoints in dataSources)
         {
-            IReadOnlyList<Endpoint> modifyEndpoint = Endpoint;
+            IReadOnlyList<Endpoint> modifyEndpoint = endpoints;
             //Si el Sub Acceso no es Null, se utiliza para filtrar los endpoints
             if (SubAccessName is not null)
-                modifyEndpoint = [.. Endpoint.Where(endpoint => endpoint.Metadata.GetMetadata<SecurityAttribute>()?.Name == SubAccessName)];
+                modifyEndpoint = [.. endpoints.Where(endpoint => endpoint.Metadata.GetMetadata<SecurityAttribute>()?.Name == SubAccessName)];
 
 
             // Agrupar por 'ParentEndpoint' si tiene valor, para obtener los ListasAcceos
@@ -105,21 +105,21 @@ public class AccessByEndpointManagement(IEndpointRouteBuilder EndpointRouteBuild
                         access.SubAccesses = SubAccessList;
                     #endregion
 
-                    AccesInformation.Add(access);
+                    accessInformation.Add(access);
                 }
             }
         }
 
-        return AccesInformation;
+        return accessInformation;
     }
 
     /// <summary>
     /// Nombre de la clase del endpoint: la que declara el manejador (grupo de métodos),
     /// o la que contiene la clase que el compilador genera para una lambda.
     /// </summary>
-    private static string EndpointClassName(Endpoint Endpoint)
+    private static string EndpointClassName(Endpoint endpoint)
     {
-        Type type = Endpoint?.Metadata.GetMetadata<MethodInfo>()?.ReflectedType;
+        Type type = endpoint?.Metadata.GetMetadata<MethodInfo>()?.ReflectedType;
         return (type?.IsDefined(typeof(CompilerGeneratedAttribute), false) == true ? type.DeclaringType : type)?.Name;
     }
 
