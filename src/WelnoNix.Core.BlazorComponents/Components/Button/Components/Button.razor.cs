@@ -90,7 +90,7 @@ namespace WelnoNix.Core.BlazorComponents.Components.Button.Components
             }
 
             var defaultClasses = "btn btn-sm";
-            var bsStylePadding = ButtonStyle switch
+            var bsStyleClass = ButtonStyle switch
             {
                 ButtonStyle.Primary => "btn-primary",
                 ButtonStyle.Secondary => "btn-secondary",
@@ -104,8 +104,8 @@ namespace WelnoNix.Core.BlazorComponents.Components.Button.Components
                 _ => "btn-primary",
             };
 
-            var bsStyle = UseSoftStyle ? bsStylePadding + "-soft" : UseOutlineStyle ? "btn-outline-" + bsStylePadding.Replace("btn-", "") : bsStylePadding;
-            var textBsStyle = "text-" + bsStylePadding.Replace("btn-", "");
+            var bsStyle = UseSoftStyle ? bsStyleClass + "-soft" : UseOutlineStyle ? "btn-outline-" + bsStyleClass.Replace("btn-", "") : bsStyleClass;
+            var textBsStyle = "text-" + bsStyleClass.Replace("btn-", "");
 
             return $"{defaultClasses} {bsStyle} {textBsStyle} ml-1 col-md-3";
         }
