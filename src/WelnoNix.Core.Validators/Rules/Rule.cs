@@ -374,11 +374,11 @@ namespace WelnoNix.Core.Validators.Rules
         /// <returns>An <see cref="IRule{T}">rule</see> object.</returns>
         public IRule<T> WithLength(int exactLength, string? errorMessage = null)
         {
-            if (TryGetStringPropertyAccess(out var ST))
+            if (TryGetStringPropertyAccess(out var PropertyExpression))
             {
                 var Parameter = Expression.Parameter(typeof(T), "instance");
 
-                var Property = Expression.Invoke(ST, Parameter);
+                var Property = Expression.Invoke(PropertyExpression, Parameter);
 
                 var Length = Expression.Property(Property, "Length");
 
@@ -404,11 +404,11 @@ namespace WelnoNix.Core.Validators.Rules
         /// <returns>An <see cref="IRule{T}">rule</see> object.</returns>
         public IRule<T> WithMinLength(int minLength, string? errorMessage = null)
         {
-            if (TryGetStringPropertyAccess(out var ST))
+            if (TryGetStringPropertyAccess(out var PropertyExpression))
             {
                 var Parameter = Expression.Parameter(typeof(T), "instance");
 
-                var Property = Expression.Invoke(ST, Parameter);
+                var Property = Expression.Invoke(PropertyExpression, Parameter);
 
                 var Length = Expression.Property(Property, "Length");
 
@@ -434,11 +434,11 @@ namespace WelnoNix.Core.Validators.Rules
         /// <returns>An <see cref="IRule{T}">rule</see> object.</returns>
         public IRule<T> WithMaxLength(int maxLength, string? errorMessage = null)
         {
-            if (TryGetStringPropertyAccess(out var ST))
+            if (TryGetStringPropertyAccess(out var PropertyExpression))
             {
                 var Parameter = Expression.Parameter(typeof(T), "instance");
 
-                var Property = Expression.Invoke(ST, Parameter);
+                var Property = Expression.Invoke(PropertyExpression, Parameter);
 
                 var Length = Expression.Property(Property, "Length");
 
@@ -465,11 +465,11 @@ namespace WelnoNix.Core.Validators.Rules
         /// <returns>An <see cref="IRule{T}">rule</see> object.</returns>
         public IRule<T> WithLengthBetween(int minLength, int maxLength, string? errorMessage = null)
         {
-            if (TryGetStringPropertyAccess(out var ST))
+            if (TryGetStringPropertyAccess(out var PropertyExpression))
             {
                 var Parameter = Expression.Parameter(typeof(T), "instance");
 
-                var Property = Expression.Invoke(ST, Parameter);
+                var Property = Expression.Invoke(PropertyExpression, Parameter);
 
                 var Length = Expression.Property(Property, "Length");
 
@@ -498,11 +498,11 @@ namespace WelnoNix.Core.Validators.Rules
         /// <returns>An <see cref="IRule{T}">rule</see> object.</returns>
         public IRule<T> WithEmail(string? errorMessage = null)
         {
-            if (TryGetStringPropertyAccess(out var ST))
+            if (TryGetStringPropertyAccess(out var PropertyExpression))
             {
                 var Parameter = Expression.Parameter(typeof(T), "instance");
 
-                var Property = Expression.Invoke(ST, Parameter);
+                var Property = Expression.Invoke(PropertyExpression, Parameter);
 
                 var NotNull = Expression.NotEqual(Property, Expression.Constant(null, typeof(string)));
 
@@ -528,11 +528,11 @@ namespace WelnoNix.Core.Validators.Rules
         /// <returns>An <see cref="IRule{T}">rule</see> object.</returns>
         public IRule<T> WithRegex(string pattern, string? errorMessage = null)
         {
-            if (TryGetStringPropertyAccess(out var ST))
+            if (TryGetStringPropertyAccess(out var PropertyExpression))
             {
                 var Parameter = Expression.Parameter(typeof(T), "instance");
 
-                var Property = Expression.Invoke(ST, Parameter);
+                var Property = Expression.Invoke(PropertyExpression, Parameter);
 
                 var NotNull = Expression.NotEqual(Property, Expression.Constant(null, typeof(string)));
 
