@@ -246,7 +246,7 @@ public class InputDecimal<TValue> : InputBase<TValue>
         }
 
         result = default!;
-        validationErrorMessage = ParsingErrorMessage;
+        validationErrorMessage = string.Format(ParsingErrorMessage, FieldIdentifier.FieldName);
         return false;
     }
 }

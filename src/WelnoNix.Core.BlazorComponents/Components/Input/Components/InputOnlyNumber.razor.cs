@@ -207,7 +207,7 @@ public class InputOnlyNumber<TValue> : InputBase<TValue>
 
         // Si todo falla
         result = default!;
-        validationErrorMessage = ParsingErrorMessage;
+        validationErrorMessage = string.Format(ParsingErrorMessage, FieldIdentifier.FieldName);
         return false;
     }
 

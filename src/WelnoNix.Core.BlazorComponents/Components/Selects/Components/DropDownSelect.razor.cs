@@ -8,7 +8,7 @@ using WelnoNix.Core.BlazorComponents.Components.Selects.Configurations.Enums;
 
 namespace WelnoNix.Core.BlazorComponents.Components.Selects.Components;
 
-public class DropDownSelect<TItem, TType> : ComponentBase
+public class DropDownSelect<TItem, TType> : ComponentBase, IDisposable
 {
     private readonly IList<DropDownSelectOption> Options = new List<DropDownSelectOption>();
     private bool isActive;
@@ -272,7 +272,7 @@ public class DropDownSelect<TItem, TType> : ComponentBase
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (isActive && firstRender) await SearchInput!.Element!.Value.FocusAsync();
+        if (isActive && DisplaySearch) await SearchInput!.Element!.Value.FocusAsync();
     }
 
     protected override void OnParametersSet()
@@ -474,6 +474,13 @@ public class DropDownSelect<TItem, TType> : ComponentBase
         _ = InvokeAsync(StateHasChanged);
     }
 
+    public void Dispose()
+    {
+        if (countdown is null) return;
+        countdown.Elapsed -= HideMaxSelectionMessage;
+        countdown.Dispose();
+    }
+
     private async Task ToggleDropDown()
     {
         isActive = !isActive;
@@ -514,7 +521,7 @@ public class DropDownSelect<TItem, TType> : ComponentBase
                 // Check if the user is searching
                 if (!string.IsNullOrWhiteSpace(SearchTerm))
                 {
-                    filter = (_) => _.Text!.ToLower().Trim().Contains(SearchTerm!.ToLower().Trim());
+                    filter = (_) => FilteredOptions.Contains(_);
                 }
 
                 // Nothing to move through
@@ -585,7 +592,7 @@ public class DropDownSelect<TItem, TType> : ComponentBase
         // Check if the user is searching
         if (!string.IsNullOrWhiteSpace(SearchTerm))
         {
-            Func<DropDownSelectOption, bool>? filter = (_) => _.Text!.ToLower().Trim().Contains(SearchTerm!.ToLower().Trim());
+            Func<DropDownSelectOption, bool>? filter = (_) => FilteredOptions.Contains(_);
             var filteredList = Options.Where(filter).ToList();
 
             if (SelectedIndex >= 0)
@@ -616,7 +623,7 @@ public class DropDownSelect<TItem, TType> : ComponentBase
         // Check if the user is searching
         if (!string.IsNullOrWhiteSpace(SearchTerm))
         {
-            Func<DropDownSelectOption, bool>? filter = (_) => _.Text!.ToLower().Trim().Contains(SearchTerm!.ToLower().Trim());
+            Func<DropDownSelectOption, bool>? filter = (_) => FilteredOptions.Contains(_);
             var filteredList = Options.Where(filter).ToList();
 
             if (SelectedIndex == -1)

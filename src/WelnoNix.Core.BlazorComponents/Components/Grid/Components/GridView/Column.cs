@@ -281,10 +281,10 @@ public class Column<TItem> : ComponentBase
             switch (DisplayLabel)
             {
                 case WelnoNix.Core.BlazorComponents.Components.Grid.Configurations.Enums.DisplayLabel.Uppercase:
-                    __builder.AddContent(11, Label.ToUpper());
+                    __builder.AddContent(11, Label?.ToUpper());
                     break;
                 case WelnoNix.Core.BlazorComponents.Components.Grid.Configurations.Enums.DisplayLabel.Lowercase:
-                    __builder.AddContent(12, Label.ToLower());
+                    __builder.AddContent(12, Label?.ToLower());
                     break;
                 case WelnoNix.Core.BlazorComponents.Components.Grid.Configurations.Enums.DisplayLabel.PascalCase:
                     __builder.AddContent(13, ToPascalCase(Label));

@@ -380,7 +380,7 @@ namespace WelnoNix.Core.BlazorComponents.Components.Grid.Components.GridView
             if (!PropertyLabels.ContainsKey(property))
                 PropertyLabels[property] = label;
             else
-                PropertyLabels[label] = label;
+                PropertyLabels[property] = label;
 
         }
 
