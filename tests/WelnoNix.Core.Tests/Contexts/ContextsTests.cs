@@ -55,6 +55,12 @@ public class ContextsTests(PostgresDatabase database) : IClassFixture<PostgresDa
             Assert.True(removed.Deleted);
             Assert.Equal("bob", removed.DeleteBy);
             Assert.NotNull(removed.Delete);
+
+            var deletedAt = removed.Delete;
+            user.SetUserId("cid");
+            removed.Stock = 4;
+            await context.SaveChangesAsync();
+            Assert.Equal(("bob", deletedAt, "cid"), (removed.DeleteBy, removed.Delete, removed.ModifiedBy));
         }
     }
 

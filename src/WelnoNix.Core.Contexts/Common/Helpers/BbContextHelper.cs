@@ -43,7 +43,7 @@ public static class BbContextHelper
                 entry.Entity.ModifiedBy = currentUserService?.UserId ?? UserParameterizerNotLogged;
                 entry.Entity.Modified = DateTimeHelper.GetLocalNow();
 
-                if (entry.Entity.Deleted)
+                if (entry.Entity.Deleted && entry.Entity.Delete is null)
                 {
                     entry.Entity.DeleteBy = currentUserService?.UserId ?? UserParameterizerNotLogged;
                     entry.Entity.Delete = DateTimeHelper.GetLocalNow();
@@ -98,7 +98,7 @@ public static class BbContextHelper
             case EntityState.Modified:
                 entry.Entity.ModifiedBy = currentUserService?.UserId ?? UserParameterizerNotLogged;
                 entry.Entity.Modified = DateTimeHelper.GetLocalNow();
-                if (entry.Entity.Deleted)
+                if (entry.Entity.Deleted && entry.Entity.Delete is null)
                 {
                     entry.Entity.DeleteBy = currentUserService?.UserId ?? UserParameterizerNotLogged;
                     entry.Entity.Delete = DateTimeHelper.GetLocalNow();
@@ -141,7 +141,7 @@ public static class BbContextHelper
             case EntityState.Modified:
                 entry.Entity.ModifiedBy = currentUserService?.UserId ?? UserParameterizerNotLogged;
                 entry.Entity.Modified = DateTimeHelper.GetLocalNow();
-                if (entry.Entity.Deleted)
+                if (entry.Entity.Deleted && entry.Entity.Delete is null)
                 {
                     entry.Entity.DeleteBy = currentUserService?.UserId ?? UserParameterizerNotLogged;
                     entry.Entity.Delete = DateTimeHelper.GetLocalNow();
