@@ -26,7 +26,7 @@ public class UpdateExceptionHandler : IExceptionHandler<UpdateException>
       Status = StatusCodes.Status400BadRequest,
       Type = StatusCodes.Status400BadRequestType,
       Title = exception.Title ?? ExceptionMessages.UpdateErrorTitle,
-      Detail = exception.Message ?? exception.Detail,
+      Detail = exception.Detail ?? exception.Message,
       InvalidParams = invalidParams
     });
   }

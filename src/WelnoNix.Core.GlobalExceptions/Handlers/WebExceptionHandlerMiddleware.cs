@@ -49,8 +49,11 @@ public class WebExceptionHandlerMiddleware
     var sourceTrace = context.Items["OriginalExceptionStackTrace"] as StackTrace;
 
     Problem handler = await _handler.Handle(ex, _includeDetails, sourceTrace!);
-    context.Response.ContentType = "application/problem+json";
-    context.Response.StatusCode = handler.Status;
+    if (!context.Response.HasStarted)
+    {
+      context.Response.ContentType = "application/problem+json";
+      context.Response.StatusCode = handler.Status;
+    }
 
     if (context.Response.StatusCode != StatusCodes.Status401Unauthorized)
     {

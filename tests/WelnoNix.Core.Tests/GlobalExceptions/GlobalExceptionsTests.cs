@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using System.Net;
@@ -20,6 +21,7 @@ public class GlobalExceptionsTests
         ["argument"] = () => new ArgumentException("bad arg"),
         ["argument-null"] = () => new ArgumentNullException("name"),
         ["update"] = () => new UpdateException("falló", ["Product"]),
+        ["update-detail"] = () => new UpdateException { Detail = "Registro en uso" },
         ["unauthorized"] = () => new UnauthorizedAccessException("who"),
         ["forbidden"] = () => new ForbiddenException("no"),
         ["notfound"] = () => new NotFoundException("missing"),
@@ -36,6 +38,7 @@ public class GlobalExceptionsTests
         var app = builder.Build();
         app.UseGlobalExceptionHandler(includeDetails, app.Services.GetRequiredService<IWebExceptionHandler>());
         app.MapGet("/{kind}", (string kind) => { throw Throwers[kind](); });
+        app.MapGet("/started/{kind}", async (HttpContext context, string kind) => { await context.Response.WriteAsync("partial"); throw Throwers[kind](); });
         await app.StartAsync();
         return app.GetTestClient();
     }
@@ -85,5 +88,17 @@ public class GlobalExceptionsTests
         Assert.Equal("Consulte al administrador", hidden.GetProperty("Detail").GetString());
         var other = JsonDocument.Parse(await (await client.GetAsync("/other")).Content.ReadAsStringAsync()).RootElement;
         Assert.Equal("Ha ocurrido un error al procesar la respuesta.", other.GetProperty("Title").GetString());
+    }
+
+    [Fact]
+    public async Task An_update_keeps_its_own_detail_and_a_started_response_still_gets_its_problem()
+    {
+        var client = await Start(true);
+
+        var update = JsonDocument.Parse(await (await client.GetAsync("/update-detail")).Content.ReadAsStringAsync()).RootElement;
+        Assert.Equal("Registro en uso", update.GetProperty("Detail").GetString());
+
+        var started = await client.GetAsync("/started/notfound");
+        Assert.StartsWith("partial{", await started.Content.ReadAsStringAsync());
     }
 }
