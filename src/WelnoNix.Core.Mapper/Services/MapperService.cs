@@ -208,7 +208,7 @@ public class MapperService : IMapperService
             return (TDestination)queryable!;
         }
 
-        return (TDestination)resultList;
+        return (TDestination)Activator.CreateInstance(typeof(TDestination), resultList)!;
     }
 
 

@@ -140,6 +140,7 @@ public class MapperTests
         mapper.Map(crate, existing);
         Assert.Equal(["A", "B", "C"], existing.Parts.Concat(existing.Items).Concat(existing.Loose).Select(p => p.Sku));
         Assert.Equal(0, existing.Weight);
+        Assert.Equal(["B"], mapper.Map<List<Part>, HashSet<PartDto>>(crate.Items)!.Select(p => p.Sku));
     }
 
     [Fact]
