@@ -185,7 +185,7 @@ public static class DependencyContainer
     private static void RegisterHandlers(IServiceCollection services, Assembly[] assemblies, Type openGenericType)
     {
         assemblies
-            .SelectMany(assembly => assembly.GetTypes())
+            .SelectMany(assembly => GetLoadableTypes(assembly))
             .Where(type => !type.IsAbstract && !type.IsInterface)
             .Where(type => type.Namespace == null || !type.Namespace.Contains(".Behaviors"))
             .Where(type => !type.Name.EndsWith("Behavior"))
@@ -238,7 +238,7 @@ public static class DependencyContainer
     private static void RegisterControllers(IServiceCollection services, Assembly[] assemblies)
     {
         assemblies
-            .SelectMany(assembly => assembly.GetTypes())
+            .SelectMany(assembly => GetLoadableTypes(assembly))
             .Where(type => !type.IsAbstract && 
                           !type.IsInterface &&
                           (typeof(ControllerDispatcher).IsAssignableFrom(type) || 
@@ -251,6 +251,18 @@ public static class DependencyContainer
             {
                 services.AddScoped(controller.Value, controller.Key);
             });
+    }
+
+    private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException ex)
+        {
+            return ex.Types.Where(t => t is not null)!;
+        }
     }
 
     /// <summary>
@@ -308,7 +320,7 @@ public static class DependencyContainer
     private static void RegisterPresenters(IServiceCollection services, Assembly[] assemblies)
     {
         var presenterTypes = assemblies
-            .SelectMany(assembly => assembly.GetTypes())
+            .SelectMany(assembly => GetLoadableTypes(assembly))
             .Where(type => !type.IsAbstract && !type.IsInterface)
             .Where(type => type.GetInterfaces()
                               .Any(iface => iface.IsGenericType &&

@@ -77,6 +77,11 @@ public class ListLoggerProvider : ILoggerProvider, ILogger
     public void Dispose() { }
 }
 
+public class PartlyLoadableAssembly : System.Reflection.Assembly
+{
+    public override Type[] GetTypes() => throw new System.Reflection.ReflectionTypeLoadException([typeof(CreateNoteHandler), null], [new TypeLoadException()]);
+}
+
 public class DispatcherTests
 {
     static (IServiceProvider Provider, ListLoggerProvider Log) Build()
@@ -136,5 +141,13 @@ public class DispatcherTests
         Assert.Equal(42, presenter.GetResult<int>());
         Assert.Equal(42, presenter.GetResult());
         Assert.Null(new object().GetResult());
+    }
+
+    [Fact]
+    public void Handlers_are_registered_from_an_assembly_with_types_that_cannot_load()
+    {
+        var services = new ServiceCollection().AddHandlersDispatcherServices(new PartlyLoadableAssembly());
+
+        Assert.Equal(typeof(CreateNoteHandler), Assert.Single(services).ImplementationType);
     }
 }
