@@ -32,7 +32,7 @@ public static class OptionsApplicationMinimalApiMiddleware
             {
                 var openApiDocumentName = desc.GroupName;
                 var documentTitle = swaggerDocOptions.Configuration.DocumentTitle + " - " + desc.GroupName;
-                var openApiRoute = $"{swaggerDocOptions.Configuration.DocumentTitle}/{desc.GroupName}/{swaggerDocOptions.Configuration.RoutePrefix}{".json"}";
+                var openApiRoute = $"{swaggerDocOptions.Configuration.DocumentTitle}/{desc.GroupName}/{swaggerDocOptions.Configuration.RoutePrefix ?? "swagger"}{".json"}";
 
                 options.AddDocument(
                     openApiDocumentName,
@@ -172,6 +172,7 @@ public static class OptionsApplicationMinimalApiMiddleware
             catch (Exception exception)
             {
                 Console.WriteLine($"❌ Error invoking method {endpoint.Method.Name} in {endpoint.Type.FullName}: {exception.Message}");
+                throw;
             }
         });
     }

@@ -28,6 +28,7 @@ public static class ProbeEndpoints
 {
     public static IEndpointRouteBuilder MapProbe(IEndpointRouteBuilder app, ApplicationSetting setting)
     {
+        ArgumentException.ThrowIfNullOrEmpty(setting.Id);
         app.MapGet("/probe", () => setting.Id);
         return app;
     }
@@ -103,6 +104,23 @@ public class OpenApiTests
     }
 
     [Fact]
+    public async Task Each_version_has_its_own_document_and_scalar_finds_it_without_a_route_prefix()
+    {
+        var (app, client) = await Start("Development",
+            builder => builder.AddOpenApiConfigurations(d => { Document(d); d.Configuration.RoutePrefix = null!; }, _ => { }, _ => { }),
+            app =>
+            {
+                app.MapGet("/items/v{version:apiVersion}", () => "x").WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(new ApiVersion(2, 0)).Build());
+                app.UseScalarConfiguration(app.Services.GetRequiredService<SwaggerDocOptions>());
+            });
+        await using var running = app;
+
+        var v2 = JsonDocument.Parse(await client.GetStringAsync("/Shop/v2/swagger.json")).RootElement;
+        Assert.Equal("2.0", v2.GetProperty("info").GetProperty("version").GetString());
+        Assert.Contains("Shop/v2/swagger.json", await client.GetStringAsync("/scalar/"));
+    }
+
+    [Fact]
     public async Task Status_without_a_version_has_no_content()
     {
         var (app, client) = await StartDocumented(AuthenticationSchemeType.Bearer, _ => { });
@@ -158,6 +176,7 @@ public class OpenApiTests
             app => app.UseRegisterEndpoints(new ApplicationSetting { Id = "ms-42" }, [typeof(OpenApiTests).Assembly]));
         await using var running = app;
         Assert.Equal("ms-42", await client.GetStringAsync("/probe"));
+        await Assert.ThrowsAnyAsync<Exception>(() => Start("Development", _ => { }, app => app.UseRegisterEndpoints(new ApplicationSetting(), [typeof(OpenApiTests).Assembly])));
     }
 
     [Fact]

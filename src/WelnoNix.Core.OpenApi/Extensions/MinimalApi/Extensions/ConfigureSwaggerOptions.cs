@@ -61,7 +61,7 @@ public class ConfigureSwaggerOptions : IConfigureOptions<SwaggerGenOptions>
         StringBuilder text = new(SwaggerDocOptions.Description);
         OpenApiInfo? result = new()
         {
-            Version = SwaggerDocOptions.Version,
+            Version = description.ApiVersion.ToString(),
             Title = SwaggerDocOptions.Title,
             Description = SwaggerDocOptions.Description,
             Contact = GetContact()
