@@ -27,9 +27,9 @@ namespace WelnoNix.Core.Security.Extensions
        List<string>? policies = null)
        where T : IEndpointConventionBuilder
         {
-            ArgumentException.ThrowIfNullOrWhiteSpace(nameof(builder));
-            ArgumentException.ThrowIfNullOrWhiteSpace(nameof(name));
-            ArgumentException.ThrowIfNullOrWhiteSpace(nameof(swaggerOperation.Description));
+            ArgumentNullException.ThrowIfNull(builder);
+            ArgumentException.ThrowIfNullOrWhiteSpace(name);
+            ArgumentException.ThrowIfNullOrWhiteSpace(swaggerOperation.Description);
 
 
             builder.WithName(name);

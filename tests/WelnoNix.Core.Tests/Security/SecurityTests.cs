@@ -125,6 +125,18 @@ public class SecurityTests
     }
 
     [Fact]
+    public void A_secured_operation_needs_a_name_and_a_description()
+    {
+        var builder = WebApplication.CreateBuilder();
+        builder.Services.AddApiVersioning();
+        var app = builder.Build();
+        var (versionSet, _, parent) = app.ConfigureEndpoint(typeof(InventoryEndpoint), "ms-inventory", "Inventario", "Inventory", 1.0, "Inventario");
+
+        Assert.Throws<ArgumentException>(() => app.MapGet("/a", () => "a").WithSecurityOperation(parent, versionSet, " ", new SwaggerOperationAttribute("A", "Uno")));
+        Assert.Throws<ArgumentNullException>(() => app.MapGet("/b", () => "b").WithSecurityOperation(parent, versionSet, "B", new SwaggerOperationAttribute("B")));
+    }
+
+    [Fact]
     public async Task The_access_catalogue_lists_accesses_and_sub_accesses_with_stable_ids()
     {
         await using var first = await Start();
