@@ -110,7 +110,8 @@ namespace WelnoNix.Core.Validators.Rules
                     )
                     {
                         InstanceIsNull(instance, ref Enumerator, ref Continue);
-                        InstanceComplete(instance, ref Enumerator, ref Continue, ValidationExpression);
+                        if (instance is not null)
+                            InstanceComplete(instance, ref Enumerator, ref Continue, ValidationExpression);
                     }
                     else
                     {
@@ -633,12 +634,21 @@ namespace WelnoNix.Core.Validators.Rules
 
             var Constant = Expression.Constant(value);
 
+            Expression LeftHandSide = Property;
             Expression RightHandSide = Constant;
             if (Constant.Type != Property.Type)
             {
                 try
                 {
-                    RightHandSide = Expression.Convert(Constant, Property.Type);
+                    var PropertyType = Nullable.GetUnderlyingType(Property.Type) ?? Property.Type;
+                    if (Type.GetTypeCode(PropertyType) <= TypeCode.UInt64 && Type.GetTypeCode(Constant.Type) is >= TypeCode.Single and <= TypeCode.Decimal)
+                    {
+                        var CommonType = PropertyType == Property.Type ? Constant.Type : typeof(Nullable<>).MakeGenericType(Constant.Type);
+                        LeftHandSide = Expression.Convert(Property, CommonType);
+                        RightHandSide = Expression.Convert(Constant, CommonType);
+                    }
+                    else
+                        RightHandSide = Expression.Convert(Constant, Property.Type);
                 }
                 catch
                 {
@@ -657,7 +667,7 @@ namespace WelnoNix.Core.Validators.Rules
                 NotNullCheck = Expression.Constant(true);
             }
 
-            var ComparisonExpression = compareFactory(Property, RightHandSide);
+            var ComparisonExpression = compareFactory(LeftHandSide, RightHandSide);
 
             var FinalCondition = Expression.AndAlso(NotNullCheck, ComparisonExpression);
 

@@ -162,5 +162,22 @@ public class ValidatorsTests
 
         Assert.False(validator.Validate(order));
         Assert.Contains(validator.Failures, f => $"{f.PropertyName}|{f.DisplayName}|{f.ErrorMessage}" == "Order|Pedido|Máximo dos líneas");
+
+        var whole = new Rule<Order>(null, "Pedido", false);
+        whole.WithRequirement(o => o.Lines.Count <= 2, "Máximo dos líneas");
+        Assert.False(whole.IsValid(null));
+        Assert.Single(whole.Failures);
+    }
+
+    [Fact]
+    public void A_fractional_limit_on_a_whole_number_is_not_truncated()
+    {
+        var below = new Rule<Order>((Order o) => o.Priority, "Prioridad", false);
+        below.LessThan(2.5);
+        var nullable = new Rule<int?>((int? n) => n, "Cantidad", false);
+        nullable.GreaterThan(2.5m);
+
+        Assert.True(below.IsValid(new Order { Priority = 2 }));
+        Assert.Equal((false, true), (nullable.IsValid(2), nullable.IsValid(3)));
     }
 }
