@@ -83,7 +83,7 @@ public abstract class BaseRepository<T>(DbContext context) :
             .ApplyOrderIfIsNotNull(pagination)
             .ApplyConfiguration(config);
 
-        return await query.PaginatedListAsync(pagination);
+        return await query.PaginatedListAsync(pagination, cancellationToken);
     }
 
     public virtual async Task<T> FindAsync(params object[] keyValues)

@@ -68,7 +68,7 @@ public abstract class ReadOnlyBaseRepository<T>
 
         query = query.ApplyConfiguration(config);
 
-        return await query.PaginatedListAsync(pagination);
+        return await query.PaginatedListAsync(pagination, cancellationToken);
     }
 
     public virtual async Task<T?> FindAsync(params object[] keyValues)

@@ -35,9 +35,9 @@ public static class QueryableExtensions
         return await Task.FromResult(list.AsQueryable()).ConfigureAwait(false);
     }
 
-    public static async Task<PaginatedList<T>> PaginatedListAsync<T>(this IQueryable<T> queryable, PaginationFromQuery pagination)
+    public static async Task<PaginatedList<T>> PaginatedListAsync<T>(this IQueryable<T> queryable, PaginationFromQuery pagination, CancellationToken cancellationToken = default)
     {
-        var (count, totalPages, recordsPerPage, page, list) = ApplyPagination(queryable, pagination);
+        var (count, totalPages, recordsPerPage, page, list) = ApplyPagination(queryable, pagination, cancellationToken);
 
         return await Task.FromResult(new PaginatedList<T>()
         {
@@ -51,11 +51,13 @@ public static class QueryableExtensions
 
     private static (int count, int totalPages, int recordsPerPage, int page, List<T> list) ApplyPagination<T>(
         IQueryable<T> queryable,
-        PaginationFromQuery pagination)
+        PaginationFromQuery pagination,
+        CancellationToken cancellationToken = default)
     {
         var recordsPerPage = pagination.RecordsPerPage > 0 ? pagination.RecordsPerPage!.Value : DEFAULT_RECORDS_PER_PAGE;
         var page = pagination.Page > 0 ? pagination.Page!.Value : DEFAULT_PAGE;
 
+        cancellationToken.ThrowIfCancellationRequested();
         int count = queryable.Count();
 
         if (count == 0)
@@ -120,6 +122,7 @@ public static class QueryableExtensions
             }
         }
 
+        cancellationToken.ThrowIfCancellationRequested();
         var list = (ordered ?? queryable)
             .Skip((page - 1) * recordsPerPage)
             .Take(recordsPerPage)

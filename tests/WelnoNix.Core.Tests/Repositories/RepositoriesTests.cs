@@ -87,6 +87,7 @@ public class RepositoriesTests(PostgresDatabase database) : IClassFixture<Postgr
         var last = await gadgets.GetAsync(new PaginationFromQuery { Page = 9, RecordsPerPage = 5 }, g => g.Stock <= 6);
         Assert.Equal((2, 2), (last.Page, last.TotalPages));
         Assert.Single(last.Records);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => gadgets.GetAsync(new PaginationFromQuery(), null, null, new CancellationToken(true)));
     }
 
     [Fact]
@@ -148,6 +149,7 @@ public class RepositoriesTests(PostgresDatabase database) : IClassFixture<Postgr
         var maker = await reader.FindAsync(m => m.Name == "split-one");
         Assert.Equal("repo", maker!.CreatedBy);
         Assert.Equal(1, await reader.CountAsync(m => m.Name.StartsWith("split")));
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => reader.GetAsync(new PaginationFromQuery(), null, null, new CancellationToken(true)));
     }
 
     [Fact]
