@@ -30,7 +30,7 @@ public class CreateProductValidator : ValidatorFor<CreateProductCommand>
     {
         AddRuleFor(c => c.Name, "Nombre").WithEmpty().WithMaxLength(60);
         AddRuleFor(c => c.Price, "Precio").GreaterThan(0m);
-        AddRuleFor(c => c.Category, "Categoría").WithEmpty();
+        AddRuleFor(c => c.Category, "Categoría").WithEmpty().WithMaxLength(30);
     }
 }
 

@@ -81,6 +81,9 @@ public class ExampleTests(ExampleHost host) : IClassFixture<ExampleHost>
         var invalid = (await Json(response)).GetProperty("InvalidParams");
         Assert.Equal(["Name", "Price", "Category"], invalid.EnumerateObject().Select(p => p.Name));
         Assert.Equal("Precio must be greater than 0.", invalid.GetProperty("Price")[0].GetString());
+
+        var tooLong = await (await host.Client("ana", "admin", All)).PostAsJsonAsync("/Products/v1", new { Name = "Té", Price = 3m, Category = new string('B', 31) });
+        Assert.Equal("Categoría must have at most 30 characters.", (await Json(tooLong)).GetProperty("InvalidParams").GetProperty("Category")[0].GetString());
     }
 
     [Fact]
