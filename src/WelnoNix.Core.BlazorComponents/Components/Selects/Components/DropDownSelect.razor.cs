@@ -521,7 +521,7 @@ public class DropDownSelect<TItem, TType> : ComponentBase, IDisposable
                 // Check if the user is searching
                 if (!string.IsNullOrWhiteSpace(SearchTerm))
                 {
-                    filter = (_) => FilteredOptions.Contains(_);
+                    filter = FilteredOptions.Contains;
                 }
 
                 // Nothing to move through
@@ -592,7 +592,7 @@ public class DropDownSelect<TItem, TType> : ComponentBase, IDisposable
         // Check if the user is searching
         if (!string.IsNullOrWhiteSpace(SearchTerm))
         {
-            Func<DropDownSelectOption, bool>? filter = (_) => FilteredOptions.Contains(_);
+            Func<DropDownSelectOption, bool>? filter = FilteredOptions.Contains;
             var filteredList = Options.Where(filter).ToList();
 
             if (SelectedIndex >= 0)
@@ -623,7 +623,7 @@ public class DropDownSelect<TItem, TType> : ComponentBase, IDisposable
         // Check if the user is searching
         if (!string.IsNullOrWhiteSpace(SearchTerm))
         {
-            Func<DropDownSelectOption, bool>? filter = (_) => FilteredOptions.Contains(_);
+            Func<DropDownSelectOption, bool>? filter = FilteredOptions.Contains;
             var filteredList = Options.Where(filter).ToList();
 
             if (SelectedIndex == -1)
