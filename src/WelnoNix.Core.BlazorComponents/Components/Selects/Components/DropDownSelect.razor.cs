@@ -12,6 +12,7 @@ public class DropDownSelect<TItem, TType> : ComponentBase, IDisposable
 {
     private readonly IList<DropDownSelectOption> Options = new List<DropDownSelectOption>();
     private bool isActive;
+    private bool wasActive;
     private FieldIdentifier fieldIdentifier;
     private bool? showSearch;
     private int? showSearchThreshold;
@@ -272,7 +273,9 @@ public class DropDownSelect<TItem, TType> : ComponentBase, IDisposable
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (isActive && DisplaySearch) await SearchInput!.Element!.Value.FocusAsync();
+        var opened = isActive && !wasActive;
+        wasActive = isActive;
+        if (opened && DisplaySearch) await SearchInput!.Element!.Value.FocusAsync();
     }
 
     protected override void OnParametersSet()
